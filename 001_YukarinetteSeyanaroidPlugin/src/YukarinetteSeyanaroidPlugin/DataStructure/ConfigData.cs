@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+
+namespace Yukarinette.Plugin.Other
+{
+	public class ConfigData
+	{
+		public string SeyanaroidPath { get; set; } = "";
+
+		public ConfigData()
+		{
+		}
+	}
+}
