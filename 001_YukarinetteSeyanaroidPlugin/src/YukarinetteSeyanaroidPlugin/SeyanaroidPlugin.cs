@@ -10,7 +10,7 @@ namespace Yukarinette.Plugin.Other
 	{
 		public override string Name => "せやなロイド 琴葉茜";
 
-		public override PluginCreditsMode CreditsMode => PluginCreditsMode.All;
+		public override PluginCreditsMode CreditsMode => PluginCreditsMode.AFTER;
 
 		// 設定ファイル管理者
 		private ConfigManager _Manager = new ConfigManager();

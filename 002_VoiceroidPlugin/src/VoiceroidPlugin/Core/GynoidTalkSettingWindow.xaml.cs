@@ -100,7 +100,7 @@ namespace VoiceroidPlugin.Core
                     _Preset.DefaultPresetStringList();
                     this.PresetLinkPanel.ReCreate();
                 } catch (YukarinetteException) {
-                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.Error, "標準プリセット認識情報エラー", "書式が間違っています。中括弧の位置などを見直してください。");
+                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.ERROR, "標準プリセット認識情報エラー", "書式が間違っています。中括弧の位置などを見直してください。");
                 }
             }
             YukarinetteLogger.Instance.Debug("end.");
@@ -133,7 +133,7 @@ namespace VoiceroidPlugin.Core
                 _Preset.DefaultPresetStringList();
                 this.DialogResult = true;
             } catch (YukarinetteException) {
-                YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.Error, "標準プリセット認識情報エラー", "書式が間違っています。中括弧の位置などを見直してください。");
+                YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.ERROR, "標準プリセット認識情報エラー", "書式が間違っています。中括弧の位置などを見直してください。");
             }
         }
 
@@ -143,7 +143,7 @@ namespace VoiceroidPlugin.Core
                 _Preset.DefaultPresetStringList();
                 this.PresetLinkPanel.ReCreate();
             } catch (YukarinetteException) {
-                YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.Error, "標準プリセット認識情報エラー", "書式が間違っています。中括弧の位置などを見直してください。");
+                YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.ERROR, "標準プリセット認識情報エラー", "書式が間違っています。中括弧の位置などを見直してください。");
             }
         }
     }

@@ -190,7 +190,7 @@ namespace VoiceroidPlugin.Core
 			}
 			catch (YukarinetteException)
 			{
-				YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.Warning,
+				YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.WARNING,
 					"標準プリセット認識情報エラー",
 					"書式が間違っています。中括弧の位置などを見直してください。");
 			}
@@ -205,7 +205,7 @@ namespace VoiceroidPlugin.Core
 			}
 			catch (YukarinetteException)
 			{
-				YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.Warning,
+				YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.WARNING,
 					"標準プリセット認識情報エラー",
 					"書式が間違っています。中括弧の位置などを見直してください。");
 			}

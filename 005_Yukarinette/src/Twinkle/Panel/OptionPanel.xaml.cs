@@ -130,7 +130,7 @@ namespace Yukarinette.Panel
         {
             YukarinetteLogger.Instance.Debug("start.");
 
-            if (YukarinetteMessageDialog.Instance.Show("GostTalkInitFlag", YukarinetteMessageDialogButtonType.YesNo, "ゴーストトーク初期化確認", "ゴーストトーク語録を初期値に戻します。\n本当によろしいでしょうか？"))
+            if (YukarinetteMessageDialog.Instance.Show("GostTalkInitFlag", YukarinetteMessageDialogButtonType.YESNO, "ゴーストトーク初期化確認", "ゴーストトーク語録を初期値に戻します。\n本当によろしいでしょうか？"))
             {
                 YukarinetteLogger.Instance.Info("gost talk initialize.");
                 this.GostTalk.Text = ConfigData.CreateGostTalk();
@@ -141,7 +141,7 @@ namespace Yukarinette.Panel
 
         private void DialogInitalizeButton_Click(object sender, RoutedEventArgs e)
         {
-            if (YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogButtonType.YesNo, "ダイアログ初期化確認", "再びダイアログを表示するようにします。\n本当によろしいでしょうか？"))
+            if (YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogButtonType.YESNO, "ダイアログ初期化確認", "再びダイアログを表示するようにします。\n本当によろしいでしょうか？"))
             {
                 ConfigManager.Instance.Data.DialogFlag.ClearAllFlag();
             }

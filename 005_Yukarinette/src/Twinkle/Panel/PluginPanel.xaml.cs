@@ -86,7 +86,7 @@ namespace Yukarinette.Panel
         {
             YukarinetteLogger.Instance.Debug("start.");
 
-            if (YukarinetteMessageDialog.Instance.Show("AllExecuteOnFlag", YukarinetteMessageDialogButtonType.YesNo, "全て有効確認", "すべてのプラグインを有効にします。\n本当によろしいでしょうか？"))
+            if (YukarinetteMessageDialog.Instance.Show("AllExecuteOnFlag", YukarinetteMessageDialogButtonType.YESNO, "全て有効確認", "すべてのプラグインを有効にします。\n本当によろしいでしょうか？"))
             {
                 YukarinetteLogger.Instance.Info("all plugin execute.");
                 foreach (PluginData literal in PluginManager.Instance.Plugins)
@@ -103,7 +103,7 @@ namespace Yukarinette.Panel
         {
             YukarinetteLogger.Instance.Debug("start.");
 
-            if (YukarinetteMessageDialog.Instance.Show("AllExecuteOffFlag", YukarinetteMessageDialogButtonType.YesNo, "全て無効確認", "すべてのプラグインを無効にします。\n本当によろしいでしょうか？"))
+            if (YukarinetteMessageDialog.Instance.Show("AllExecuteOffFlag", YukarinetteMessageDialogButtonType.YESNO, "全て無効確認", "すべてのプラグインを無効にします。\n本当によろしいでしょうか？"))
             {
                 YukarinetteLogger.Instance.Info("all plugin not execute.");
                 foreach (PluginData literal in PluginManager.Instance.Plugins)
@@ -120,7 +120,7 @@ namespace Yukarinette.Panel
         {
             YukarinetteLogger.Instance.Debug("start.");
 
-            if (YukarinetteMessageDialog.Instance.Show("AllVisiblyOnFlag", YukarinetteMessageDialogButtonType.YesNo, "全て表示確認", "すべてのプラグインをアプリ上で表示します。\n本当によろしいでしょうか？"))
+            if (YukarinetteMessageDialog.Instance.Show("AllVisiblyOnFlag", YukarinetteMessageDialogButtonType.YESNO, "全て表示確認", "すべてのプラグインをアプリ上で表示します。\n本当によろしいでしょうか？"))
             {
                 YukarinetteLogger.Instance.Info("all plugin visible.");
                 foreach (PluginData literal in PluginManager.Instance.Plugins)
@@ -137,7 +137,7 @@ namespace Yukarinette.Panel
         {
             YukarinetteLogger.Instance.Debug("start.");
 
-            if (YukarinetteMessageDialog.Instance.Show("AllVisiblyOffFlag", YukarinetteMessageDialogButtonType.YesNo, "全て非表示確認", "すべてのプラグインをアプリ上で非表示にします。\n本当によろしいでしょうか？"))
+            if (YukarinetteMessageDialog.Instance.Show("AllVisiblyOffFlag", YukarinetteMessageDialogButtonType.YESNO, "全て非表示確認", "すべてのプラグインをアプリ上で非表示にします。\n本当によろしいでしょうか？"))
             {
                 YukarinetteLogger.Instance.Info("all plugin invisible.");
                 foreach (PluginData literal in PluginManager.Instance.Plugins)

@@ -268,7 +268,7 @@ namespace Yukarinette.Panel
         /// <param name="e"></param>
         private void FilterInportMenu_Click(object sender, RoutedEventArgs e)
         {
-            if (!YukarinetteMessageDialog.Instance.Show("PluginImportFlag", YukarinetteMessageDialogButtonType.OKCANCEL, "インポート確認", "現在のフィルターがインポートしたフィルターで上書きされます。\n※外部プログラムフィルターの設定は上書きされません\n\n実行してよろしいですか。"))
+            if (!YukarinetteMessageDialog.Instance.Show("PluginImportFlag", YukarinetteMessageDialogButtonType.CANCEL, "インポート確認", "現在のフィルターがインポートしたフィルターで上書きされます。\n※外部プログラムフィルターの設定は上書きされません\n\n実行してよろしいですか。"))
             {
                 return;
             }
@@ -432,7 +432,7 @@ namespace Yukarinette.Panel
             if (sender is MenuItem)
             {
                 // メッセージ表示
-                if (YukarinetteMessageDialog.Instance.Show("DeleteFilterSetFlag", YukarinetteMessageDialogButtonType.OKCANCEL, "フィルター削除確認", "選択したフィルターを削除してもよろしいですか。"))
+                if (YukarinetteMessageDialog.Instance.Show("DeleteFilterSetFlag", YukarinetteMessageDialogButtonType.CANCEL, "フィルター削除確認", "選択したフィルターを削除してもよろしいですか。"))
                 {
                     var filterItem = (FilterListItem)((MenuItem)sender).DataContext;
                     var filterData = (FilterData)filterItem.DataContext;
@@ -462,7 +462,7 @@ namespace Yukarinette.Panel
             else if (sender is Button)
             {
                 // メッセージ表示
-                if (YukarinetteMessageDialog.Instance.Show("DeleteFilterSetFlag", YukarinetteMessageDialogButtonType.OKCANCEL, "フィルター削除確認", "フィルターを削除してもよろしいですか。"))
+                if (YukarinetteMessageDialog.Instance.Show("DeleteFilterSetFlag", YukarinetteMessageDialogButtonType.CANCEL, "フィルター削除確認", "フィルターを削除してもよろしいですか。"))
                 {
                     var filterData = (FilterData)this._FilterSettingPanel.DataContext;
 

@@ -69,7 +69,7 @@ namespace VoiceroidPlugin.Core.Component
 				if(_IsShowErrorMessage)
 				{
 					YukarinetteMessageDialog.Instance.Show(
-						YukarinetteMessageDialogKindType.OKCancel,
+						YukarinetteMessageDialogKindType.WARNING,
 						"プリセット認識エラー",
 						ex.Message);
 				}
@@ -87,7 +87,7 @@ namespace VoiceroidPlugin.Core.Component
 				if(_IsShowErrorMessage)
 				{
 					YukarinetteMessageDialog.Instance.Show(
-						YukarinetteMessageDialogKindType.OKCancel,
+						YukarinetteMessageDialogKindType.WARNING,
 						"プリセット認識エラー",
 						ex.Message);
 				}
@@ -96,7 +96,7 @@ namespace VoiceroidPlugin.Core.Component
 			if(_UsuallyPreset.Count == 0 && _IsShowErrorMessage)
 			{
 				YukarinetteMessageDialog.Instance.Show(
-					YukarinetteMessageDialogKindType.OKCancel,
+					YukarinetteMessageDialogKindType.WARNING,
 					"プリセット認識エラー",
 					"プリセットが1つも認識できませんでした。\nVOICEROID2実行ファイル、ユーザープリセットファイルの設定を見直してください。");
 			}
@@ -236,8 +236,7 @@ namespace VoiceroidPlugin.Core.Component
 		private void DeleteBtn_Click(object sender, RoutedEventArgs e)
 		{
 			if(YukarinetteMessageDialog.Instance.Show(
-				YukarinetteMessageDialogKindType.OKCancel,
-				"DeletePresetLinkFlag",
+				"DeletePresetLinkFlag", YukarinetteMessageDialogButtonType.CANCEL,
 				"プリセット連動削除確認", "選択したプリセット連動を削除してもよろしいですか。") == true)
 			{
 				GridData removeData = null;

@@ -211,7 +211,7 @@ namespace Yukarinette.Panel
 
 		private void DeleteFilterSettingBtn_Click(object sender, RoutedEventArgs e)
 		{
-			if (!YukarinetteMessageDialog.Instance.Show("DeleteFilterSetFlag", YukarinetteMessageDialogButtonType.YesNo, "フィルターセット削除確認", "選択したフィルターセットを削除してもよろしいですか。"))
+			if (!YukarinetteMessageDialog.Instance.Show("DeleteFilterSetFlag", YukarinetteMessageDialogButtonType.YESNO, "フィルターセット削除確認", "選択したフィルターセットを削除してもよろしいですか。"))
 			{
 				return;
 			}

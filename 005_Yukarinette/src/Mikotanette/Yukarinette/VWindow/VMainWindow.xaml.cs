@@ -236,7 +236,7 @@ namespace Yukarinette.VWindow
                 }
 
                 if (!YukarinetteMessageDialog.Instance.Show("WindowClosingFlag"
-                    , YukarinetteMessageDialogButtonType.OKCancel
+                    , YukarinetteMessageDialogButtonType.CANCEL
                     , titleText
                     , "音声認識中ですが終了してもよろしいでしょうか？"))
                 {

@@ -70,7 +70,7 @@ namespace Yukarinette.Panel.Component
             {
                 if(this._IsShowErrorMessage)
                 {
-                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.Warning, "キャスト認識エラー", e.Message);
+                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.WARNING, "キャスト認識エラー", e.Message);
                 }
             }
 

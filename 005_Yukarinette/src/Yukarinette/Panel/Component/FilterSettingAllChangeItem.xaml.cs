@@ -424,7 +424,7 @@ namespace Yukarinette.Panel.Component
         {
             bool isConfirmed = YukarinetteMessageDialog.Instance.Show(
                 "DeleteFilterSetWordFlag",
-                YukarinetteMessageDialogButtonType.OKCancel,
+                YukarinetteMessageDialogButtonType.CANCEL,
                 "フィルタールール削除確認",
                 "選択したフィルタールールを削除してもよろしいですか。"
             );

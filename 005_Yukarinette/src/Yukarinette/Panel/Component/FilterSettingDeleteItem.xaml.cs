@@ -261,7 +261,7 @@ namespace Yukarinette.Panel.Component
         //削除
         private void DeleteFilterBtn_Click(object sender, RoutedEventArgs e)
         {
-            var messageResult = YukarinetteMessageDialog.Instance.Show("DeleteFilterSetWordFlag", YukarinetteMessageDialogButtonType.YesNo, "フィルタールール削除確認", "選択したフィルタールールを削除してもよろしいですか。");
+            var messageResult = YukarinetteMessageDialog.Instance.Show("DeleteFilterSetWordFlag", YukarinetteMessageDialogButtonType.YESNO, "フィルタールール削除確認", "選択したフィルタールールを削除してもよろしいですか。");
 
             if (!messageResult)
             {

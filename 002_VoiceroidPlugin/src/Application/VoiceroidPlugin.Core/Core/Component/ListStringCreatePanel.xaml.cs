@@ -155,8 +155,7 @@ namespace VoiceroidPlugin.Core.Component
         /// <param name="e">イベントデータ</param>
         private void WordDeleteButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.YesNo,
-                 "DeletePresetWordFlag",
+            if (!YukarinetteMessageDialog.Instance.Show("DeletePresetWordFlag", YukarinetteMessageDialogButtonType.YESNO,
                  "プリセット連動単語削除確認",
                  "選択したプリセット連動の単語を削除してもよろしいですか。"))
             {

@@ -75,7 +75,7 @@ namespace VoiceroidPlugin.Core.Component
             {
                 if (_IsShowErrorMessage)
                 {
-                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.YesNo,
+                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.WARNING,
                                                 "プリセット認識エラー", e.Message);
                 }
             }
@@ -89,7 +89,7 @@ namespace VoiceroidPlugin.Core.Component
             {
                 if (_IsShowErrorMessage)
                 {
-                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.YesNo,
+                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.WARNING,
                                                 "プリセット認識エラー", e.Message);
                 }
             }
@@ -98,7 +98,7 @@ namespace VoiceroidPlugin.Core.Component
             {
                 if (_IsShowErrorMessage)
                 {
-                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.YesNo,
+                    YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.WARNING,
                                             "プリセット認識エラー",
                                             "プリセットが1つも認識できませんでした。\nVOICEROID2実行ファイル、ユーザープリセットファイルの設定を見直してください。");
                 }

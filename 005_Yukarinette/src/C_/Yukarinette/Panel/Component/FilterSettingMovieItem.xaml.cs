@@ -358,7 +358,7 @@ namespace Yukarinette.Panel.Component
         /// <param name="e">イベント引数.</param>
         private void DeleteFilterBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (false == YukarinetteMessageDialog.Instance.Show("DeleteFilterSetWordFlag", YukarinetteMessageDialogButtonType.YesNo, "フィルタールール削除確認", "選択したフィルタールールを削除してもよろしいですか。"))
+            if (false == YukarinetteMessageDialog.Instance.Show("DeleteFilterSetWordFlag", YukarinetteMessageDialogButtonType.YESNO, "フィルタールール削除確認", "選択したフィルタールールを削除してもよろしいですか。"))
             {
                 return;
             }

@@ -306,7 +306,7 @@ namespace Yukarinette.Panel.Component
 
 		private void DeleteFilterBtn_Click( object sender, System.Windows.RoutedEventArgs e )
 		{
-			if ( YukarinetteMessageDialog.Instance.Show( "DeleteFilterSetWordFlag", YukarinetteMessageDialogButtonType.YesNo, "フィルタールール削除確認", "選択したフィルタールールを削除してもよろしいですか。" ) )
+			if ( YukarinetteMessageDialog.Instance.Show( "DeleteFilterSetWordFlag", YukarinetteMessageDialogButtonType.YESNO, "フィルタールール削除確認", "選択したフィルタールールを削除してもよろしいですか。" ) )
 			{
 				WordPanelData select = null;
 				foreach ( var data in this._Words )
