@@ -96,6 +96,21 @@ namespace Yukarinette.Data {
 			} // set
 		} // Boolean IsKeySpeech
 		private bool _IsKeySpeech;
+
+		/// <summary>
+		/// 字幕ウィンドウが親ウィンドウの非アクティブを監視しているかどうか
+		/// </summary>
+		public bool IsCreditsActive {
+			get {
+				return this._IsCreditsActive;
+			} // get
+
+			set {
+				this._IsCreditsActive = value;
+				this.NotifyPropertyChanged("IsCreditsActive");
+			} // set
+		} // Boolean IsCreditsActive
+		private bool _IsCreditsActive;
 		#endregion
 
 		#region シングルトン

@@ -102,7 +102,7 @@ namespace Yukarinette.VWindow
 
 				AutomationElementCollection results = AutomationElement.RootElement.FindAll(TreeScope.Children, andCondition);
 
-				IntPtr children = Win32Api.GetWindow(_hWnd, (uint)Win32Api.GetWindowCmd.GW_HWNDNEXT);
+				IntPtr children = Win32Api.GetWindow(_hWnd, Win32Api.GW_HWNDNEXT);
 				
 				while(IntPtr.Zero != children) {
 					foreach(AutomationElement ae in results) {
@@ -124,7 +124,7 @@ namespace Yukarinette.VWindow
 							}
 						}
 					}
-					children = Win32Api.GetWindow(children, (uint)Win32Api.GetWindowCmd.GW_HWNDNEXT);
+					children = Win32Api.GetWindow(children, Win32Api.GW_HWNDNEXT);
 				}
 				TargethWnd = IntPtr.Zero;
 				TargetWindowName.Text = "";

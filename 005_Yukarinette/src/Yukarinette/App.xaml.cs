@@ -4,6 +4,8 @@ using System;
 using System.Reflection;
 using System.Windows;
 
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace Yukarinette
 {
     /// <summary>

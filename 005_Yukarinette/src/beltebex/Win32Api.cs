@@ -27,6 +27,9 @@ namespace Yukarinette
         [DllImport("user32.dll")]
         public static extern IntPtr GetWindow(IntPtr hWnd, UInt32 uOmd);
 
+        [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
+        public static extern bool ActiveWindow(IntPtr hWnd);
+
         //Win32 RECT
         public struct RECT
         {

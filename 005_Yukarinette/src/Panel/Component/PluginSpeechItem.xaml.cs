@@ -57,7 +57,7 @@ namespace Yukarinette.Panel.Component
                 _Plugin.PropertyChanged += Plugin_PropertyChanged;
             }
 
-            if (plugin.CreditsMode == IYukarinetteInterface.PluginCreditsMode.ChatMode)
+            if (plugin.CreditsMode == IYukarinetteInterface.PluginCreditsMode.NONE)
             {
                 ChatButton.Visibility = Visibility.Hidden;
                 ChatTextBox.Visibility = Visibility.Hidden;

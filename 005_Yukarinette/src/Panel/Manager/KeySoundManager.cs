@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Yukarinette.Data;
 using Yukarinette.Panel.Component;
-using IYukarinetteInterface;
 
 
 namespace Yukarinette.Manager

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Media;
 using Yukarinette.Data;
-using Settings = Yukarinette.Properties.Settings;
 using Yukarinette.Controller;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -11,11 +11,6 @@ namespace Yukarinette.VWindow
     /// </summary>
     public partial class CreditsWindow
     {
-        public CreditsWindow()
-        {
-            InitializeComponent();
-        }
-
         protected override void OnClosed(System.EventArgs e)
         {
             if (null != Owner)

@@ -165,7 +165,7 @@ namespace Yukarinette
                 // foramer body
                 var bodyBuilder = new StringBuilder();
                 var sc = ConfigManager.Instance.Data.SimpleCredites;
-                if (SimpleCreditsData.SimpleCreditsType.NORMAL == sc.Type)
+                if (SimpleCreditsData.SimpleCreditsType.SYSTEM == sc.Type)
                 {
                     bodyBuilder.Append("<!doctype html>");
                     bodyBuilder.Append("<html lang='ja'>");
@@ -354,7 +354,7 @@ var Recog = function() {
                     var textBold = (sc.TextBold ? "bold" : "normal");
                     var textItalic = (sc.TextItalic ? "italic" : "normal");
                     var direction = "bottom:15px;";
-                    if (SimpleCreditsData.VType.TOP == sc.VerticalPosition)
+                    if (System.Windows.VerticalAlignment.Top == sc.VerticalPosition)
                     {
                         direction = "top:15px;";
                     }

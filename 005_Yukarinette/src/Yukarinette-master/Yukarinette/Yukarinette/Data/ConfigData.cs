@@ -194,6 +194,15 @@ namespace Yukarinette.Data {
         public UInt16 EnginePort { get; set; } = 49513;
 
         /// <summary>
+        /// 字幕ウィンドウを親ウィンドウの前面に出し続けるかどうか
+        /// </summary>
+        public Boolean CreditsTopMost { get; set; }
+        /// <summary>
+        /// 親ウィンドウがアクティブになった時に字幕ウィンドウのクリックを行うかどうか
+        /// </summary>
+        public Boolean AutoClick { get; set; }
+
+        /// <summary>
         /// プラグイン情報
         /// </summary>
         public PluginData[] Plugins { get; set; }

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using SharpDX.DirectInput;
+using Xunit;
+using Yukarinette.Data;
+using Yukarinette.Filter;
+
+namespace Yukarinette.Tests
+{
+	public class YukarinetteTests
+	{
+		[Fact]
+		public void OsakaConverterSpeaksTheKansaiDialect()
+		{
+			Assert.Equal("ほんまおおきに", OsakaConverter.Instance.Convert("ほんまありがとうございました"));
+		}
+
+		[Fact]
+		public void MisakuraConverterSpeaksMisakuraGo()
+		{
+			Assert.Equal("しゅごいでしゅぉぉっ！！らめでしゅ", MisakuraConverter.Instance.Convert("凄いです。駄目です"));
+			Assert.Equal("ゆっくりしてってくらしゃいぉぉっ！！", MisakuraConverter.Instance.Convert("ゆっくりしてって下さい！"));
+			Assert.Equal("こんにちは", MisakuraConverter.Instance.Convert("こんにちは"));
+		}
+
+		[Fact]
+		public void AKeySoundIsSavedWithItsModifierNamesAndMatchesThePressedModifiers()
+		{
+			var shift = new KeyboardButtonData(Key.LeftShift, "LShift");
+			var ctrl = new KeyboardButtonData(Key.LeftControl, "LCtrl");
+			var a = new KeyboardButtonData(Key.A);
+			var mod = a.AddModButton();
+			mod.Word = "こんにちは";
+			mod.ModButtons = new ButtonBaseData[] { shift };
+
+			var saved = mod.CreateKeySoundData(a.Name);
+			Assert.Equal("A", saved.MainButton);
+			Assert.Equal("こんにちは", saved.Word);
+			Assert.Equal(new[] { "LShift" }, saved.ModButtons);
+			Assert.Equal("こんにちは : [LShift]", mod.ToString());
+
+			Assert.Equal(1, mod.IsMatchModButton(new List<ButtonBaseData> { shift }));
+			Assert.Equal(0, mod.IsMatchModButton(new List<ButtonBaseData> { ctrl }));
+			Assert.Equal(-1, mod.IsMatchModButton(new List<ButtonBaseData>()));
+			Assert.Equal(0, new ModButtonData().IsMatchModButton(new List<ButtonBaseData> { shift }));
+			Assert.True(a.IsRegister());
+			a.RemoveModButton(mod);
+			Assert.False(a.IsRegister());
+		}
+	}
+}
