@@ -56,7 +56,7 @@ namespace Yukarinette.Panel
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return value;
+            return !(bool)value;
         }
 
     }

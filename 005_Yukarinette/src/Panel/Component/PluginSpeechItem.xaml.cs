@@ -136,6 +136,14 @@ namespace Yukarinette.Panel.Component
         }
 
         /// <summary>
+        /// このプラグインの詳細字幕の設定を開く
+        /// </summary>
+        private void DetailCreditsSettingButton_Click(object sender, RoutedEventArgs e)
+        {
+            ((Yukarinette.VWindow.VMainWindow)Application.Current.MainWindow).ShowDirectCreditsPanel(_Plugin);
+        }
+
+        /// <summary>
         /// プリセットの更新イベント
         /// </summary>
         /// <param name="sender"></param>
