@@ -71,7 +71,7 @@ namespace Yukarinette.Panel
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return Enum.Parse(targetType, (string)parameter);
+            return (bool)value ? Enum.Parse(targetType, (string)parameter) : Binding.DoNothing;
         }
 
     }
