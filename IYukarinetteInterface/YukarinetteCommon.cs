@@ -20,11 +20,16 @@ namespace Yukarinette
 		{
 			get
 			{
-				var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Yukarinette");
-				Directory.CreateDirectory(path);
-				return path;
+				if (_AppSettingFolder == null)
+				{
+					var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Yukarinette");
+					Directory.CreateDirectory(path);
+					_AppSettingFolder = path;
+				}
+				return _AppSettingFolder;
 			}
 		}
+		private static string _AppSettingFolder;
 
 		/// <summary>ずんだモード（オプションで zunda.unlock が作られている）</summary>
 		public static bool IsZunda { get { return File.Exists(Path.Combine(AppSettingFolder, "zunda.unlock")); } }

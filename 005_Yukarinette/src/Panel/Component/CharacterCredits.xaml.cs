@@ -60,11 +60,7 @@ namespace Yukarinette.Panel.Component
             TextClear();
             if (DetailCreditsCharacterData.CreditsTimingType.CUT == _Data.TextTimingType)
             {
-                foreach (var word in NMeCabManager.Instance.Analysis(text))
-                {
-                    _Words.Enqueue(word);
-                }
-                WordTimer_Tick(null, null);
+                ShowWords(text);
                 return;
             }
             CreditsTextBlock.Text = text;
@@ -90,11 +86,7 @@ namespace Yukarinette.Panel.Component
             TextClear();
             if (isNoneMovie)
             {
-                foreach (var word in NMeCabManager.Instance.Analysis(text))
-                {
-                    _Words.Enqueue(word);
-                }
-                WordTimer_Tick(null, null);
+                ShowWords(text);
                 return;
             }
             CreditsTextBlock.Text = text;
@@ -132,6 +124,18 @@ namespace Yukarinette.Panel.Component
         {
             TextClear();
             _CreditsEnd?.Invoke(_Data);
+        }
+
+        /// <summary>
+        /// 文章を単語で区切りながら表示します。
+        /// </summary>
+        private void ShowWords(string text)
+        {
+            foreach (var word in NMeCabManager.Instance.Analysis(text))
+            {
+                _Words.Enqueue(word);
+            }
+            WordTimer_Tick(null, null);
         }
 
         /// <summary>
