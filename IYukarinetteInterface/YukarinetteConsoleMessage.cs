@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Controls;
 
 namespace Yukarinette
@@ -15,21 +16,40 @@ namespace Yukarinette
 		/// </summary>
 		private Action<string> _Write;
 
+		/// <summary>
+		/// コンソールができるまでに書き込まれたメッセージ
+		/// </summary>
+		private readonly List<string> _Pending = new List<string>();
+
 		private YukarinetteConsoleMessage() { }
 
 		public void Initialize(TextBox console)
 		{
-			_Write = text => console.Dispatcher.BeginInvoke(new Action(() =>
+			Action<string> write = text => console.Dispatcher.BeginInvoke(new Action(() =>
 			{
 				console.AppendText(text + Environment.NewLine);
 				console.ScrollToEnd();
 			}));
+			lock (_Pending)
+			{
+				_Pending.ForEach(write);
+				_Pending.Clear();
+				_Write = write;
+			}
 		}
 
 		public void WriteMessage(string message)
 		{
 			YukarinetteLogger.Instance.Info(message);
-			_Write?.Invoke(message);
+			lock (_Pending)
+			{
+				if (_Write == null)
+				{
+					_Pending.Add(message);
+					return;
+				}
+			}
+			_Write(message);
 		}
 
 		public void WriteMessage(Exception exception)

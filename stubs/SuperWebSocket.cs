@@ -29,6 +29,10 @@ namespace SuperWebSocket
 
 		public void Send(string message)
 		{
+			if (_Socket.ReadyState != WebSocketSharp.WebSocketState.Open)
+			{
+				return;
+			}
 			_Socket.Send(message);
 		}
 

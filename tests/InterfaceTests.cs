@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Xunit;
@@ -83,6 +84,16 @@ namespace Yukarinette.Tests
 			Assert.Single(logged);
 			Assert.Equal(log4net.Core.Level.Error, logged[0].Level);
 			Assert.Equal("TheLoggerWritesThroughTheLog4netLoggerItIsGiven broken.", logged[0].RenderedMessage);
+		}
+
+		[Fact]
+		public void ConsoleKeepsWhatIsWrittenBeforeTheSpeechPanelHandsItsTextBox()
+		{
+			// what ConfigManager and the plug-ins write from VMainWindow's constructor, before SpeechPanel calls Initialize
+			var console = (YukarinetteConsoleMessage)Activator.CreateInstance(typeof(YukarinetteConsoleMessage), true);
+			console.WriteMessage("設定ファイルが読み取れませんでした。初期値で動作します。");
+			var pending = typeof(YukarinetteConsoleMessage).GetField("_Pending", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			Assert.Equal(new[] { "設定ファイルが読み取れませんでした。初期値で動作します。" }, (List<string>)pending?.GetValue(console));
 		}
 	}
 }

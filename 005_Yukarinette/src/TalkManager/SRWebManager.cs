@@ -196,7 +196,11 @@ namespace Yukarinette
 			{
 				if ("IsSpeech" == e.PropertyName) {
 					if (FlagManager.Instance.IsSpeech) {
-						ServerStart();
+						try {
+							ServerStart();
+						} catch (YukarinetteException ex) {
+							SpeechError(ex.Message);
+						}
 					} else {
 						ServerStop();
 					}

@@ -271,6 +271,7 @@ namespace Yukarinette.VWindow
 
             // 各マネージャーを解放する
             SRWebManager.Instance.Dispose();
+            CreditsWindowController.Instance.CreditsClose();
             PluginManager.Instance.Closed();
             ConfigManager.Instance.Save();
             NMeCabManager.Instance.Dispose();
