@@ -58,6 +58,10 @@ namespace Yukarinette.Panel.Component
         public void CreateCredits(string text)
         {
             TextClear();
+            if (!_Data.TextUse)
+            {
+                return;
+            }
             if (DetailCreditsCharacterData.CreditsTimingType.CUT == _Data.TextTimingType)
             {
                 ShowWords(text);

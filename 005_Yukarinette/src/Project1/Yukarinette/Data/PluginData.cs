@@ -532,7 +532,7 @@ namespace Yukarinette.Data
                             return;
                         }                        
 
-                        var spTxt = CreateSpeckTxt(ret);
+                        var spTxt = CreateSpeckTxt(ret, true);
                         CreditsWindowController.Instance.Window.StartCredits(this, spTxt.Jimaku);
                         _LipSyncStopwatch.Restart();
                         switch (_Plugin.CreditsMode)
