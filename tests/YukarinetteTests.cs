@@ -46,5 +46,17 @@ namespace Yukarinette.Tests
 			a.RemoveModButton(mod);
 			Assert.False(a.IsRegister());
 		}
+
+		[Fact]
+		public void ImportKeepsTheExternalProgramSettingsOfTheFilterInUse()
+		{
+			// FilterPanel's import keeps these in a Copy, reads the file over the filter, then puts them back
+			var filter = new FilterData { Type = FilterData.FilterType.PROGRAM, CurrentDirectory = @"C:\tools", ProgramPath = @"C:\tools\say.exe", ProgramArgs = "-q @1" };
+			var kept = new FilterData();
+			kept.Copy(filter);
+			filter.Copy(new FilterData { Name = "imported" });
+			Assert.Equal("@1", filter.ProgramArgs);
+			Assert.Equal(new[] { @"C:\tools", @"C:\tools\say.exe", "-q @1" }, new[] { kept.CurrentDirectory, kept.ProgramPath, kept.ProgramArgs });
+		}
 	}
 }

@@ -217,7 +217,9 @@ namespace Yukarinette.Data {
         public void Copy(FilterData filter) {
             Name = filter.Name;
             Type = filter.Type;
+            CurrentDirectory = filter.CurrentDirectory;
             ProgramPath = filter.ProgramPath;
+            ProgramArgs = filter.ProgramArgs;
             PluginIdentifier = filter.PluginIdentifier;
             FilterValueData.Clear();
             FilterValueData.AddRange(filter.FilterValueData);

@@ -400,6 +400,11 @@ namespace Yukarinette.Panel
                         outData.ProgramPath = "";
                         outData.ProgramArgs = "";
                         outData.CurrentDirectory = "";
+                        // 使用中のルールを書き換えないよう複製する
+                        var rulesSerializer = new XmlSerializer(typeof(List<FilterUserData>));
+                        var rulesText = new StringWriter();
+                        rulesSerializer.Serialize(rulesText, filterData.FilterValueData);
+                        outData.FilterValueData = (List<FilterUserData>)rulesSerializer.Deserialize(new StringReader(rulesText.ToString()));
                         // 動画関連の値を削除
                         foreach (FilterUserData userData in outData.FilterValueData)
                         {

@@ -202,7 +202,7 @@ namespace Yukarinette.Panel
 			}
 
 			Yukarinette.Data.FilterUserData userData = (Yukarinette.Data.FilterUserData)control.DataContext;
-			this._FilterData.MoveTopMostFilterUserData(userData);
+			this._FilterData.MoveDownMostFilterUserData(userData);
 
 			this.UserFilterSettingItemPanel.Children.Remove(control);
 			this.UserFilterSettingItemPanel.Children.Add(control);
