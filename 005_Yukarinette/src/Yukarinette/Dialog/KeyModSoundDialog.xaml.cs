@@ -112,6 +112,11 @@ namespace Yukarinette.Dialog
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            if (true != this.DialogResult)
+            {
+                return;
+            }
+
             if (0 == _ToggleButtons.Count)
             {
                 _Data.ModButtons = new ButtonBaseData[] { };
