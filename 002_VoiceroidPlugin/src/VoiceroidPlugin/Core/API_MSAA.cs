@@ -120,7 +120,7 @@ namespace VoiceroidPlugin.Core
 		/// </summary>
 		public bool IsEnabled
 		{
-			get { return (int)_Accessible.accState[VARCHILD_SELF] != ACC_STATE_DESABLE; }
+			get { return ((int)_Accessible.accState[VARCHILD_SELF] & ACC_STATE_DESABLE) == 0; }
 		}
 
 		/// <summary>

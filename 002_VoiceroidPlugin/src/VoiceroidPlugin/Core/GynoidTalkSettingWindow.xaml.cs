@@ -132,8 +132,8 @@ namespace VoiceroidPlugin.Core
             try {
                 _Preset.DefaultPresetStringList();
                 this.DialogResult = true;
-            } catch (YukarinetteException) {
-                YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.ERROR, "標準プリセット認識情報エラー", "書式が間違っています。中括弧の位置などを見直してください。");
+            } catch (YukarinetteException ex) {
+                YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.ERROR, "標準プリセット認識情報エラー", ex.Message);
             }
         }
 
@@ -142,8 +142,8 @@ namespace VoiceroidPlugin.Core
             try {
                 _Preset.DefaultPresetStringList();
                 this.PresetLinkPanel.ReCreate();
-            } catch (YukarinetteException) {
-                YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.ERROR, "標準プリセット認識情報エラー", "書式が間違っています。中括弧の位置などを見直してください。");
+            } catch (YukarinetteException ex) {
+                YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.ERROR, "標準プリセット認識情報エラー", ex.Message);
             }
         }
     }

@@ -188,11 +188,11 @@ namespace VoiceroidPlugin.Core
 
 				this.DialogResult = true;
 			}
-			catch (YukarinetteException)
+			catch (YukarinetteException ex)
 			{
 				YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.WARNING,
 					"標準プリセット認識情報エラー",
-					"書式が間違っています。中括弧の位置などを見直してください。");
+					ex.Message);
 			}
 		}
 
@@ -203,11 +203,11 @@ namespace VoiceroidPlugin.Core
 				_Preset.DefaultPresetStringList();
 				PresetLinkPanel.SetData(_Data, _Preset, true);
 			}
-			catch (YukarinetteException)
+			catch (YukarinetteException ex)
 			{
 				YukarinetteMessageDialog.Instance.Show(YukarinetteMessageDialogKindType.WARNING,
 					"標準プリセット認識情報エラー",
-					"書式が間違っています。中括弧の位置などを見直してください。");
+					ex.Message);
 			}
 		}
 	}

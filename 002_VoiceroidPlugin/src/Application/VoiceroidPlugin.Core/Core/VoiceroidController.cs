@@ -382,13 +382,23 @@ namespace VoiceroidPlugin.Core
                     YukarinetteLogger.Instance.Info(string.Format("Edit sendmessage ret={0}", ret));
 
                     // クリップボードを指定
+                    Exception clipError = null;
                     var clip = new Thread(() =>
                     {
-                        Clipboard.SetText(text);
+                        try
+                        {
+                            Clipboard.SetText(text);
+                        }
+                        catch (Exception e)
+                        {
+                            clipError = e;
+                        }
                     });
                     clip.SetApartmentState(ApartmentState.STA);
                     clip.Start();
                     clip.Join();
+                    if (null != clipError)
+                        throw clipError;
 
                     // テキストエディットにペースト
                     ret = SendMessage(_EdithWnd, 0x0111, new IntPtr(0x38), IntPtr.Zero);

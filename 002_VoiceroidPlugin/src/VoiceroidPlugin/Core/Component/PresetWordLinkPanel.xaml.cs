@@ -100,6 +100,15 @@ namespace VoiceroidPlugin.Core.Component
 					"プリセット認識エラー",
 					"プリセットが1つも認識できませんでした。\nVOICEROID2実行ファイル、ユーザープリセットファイルの設定を見直してください。");
 			}
+
+			//作成済みの行の未認識プリセットは残す。
+			foreach(GridData item in _GridDataList)
+			{
+				if(_UsuallyPreset.Find(x => x.Value == item.LinkData.PresetName) == null)
+				{
+					_UsuallyPreset.Add(new PresetComboBoxItem(item.LinkData.PresetName));
+				}
+			}
 			return _UsuallyPreset;
 		}
 
@@ -302,6 +311,9 @@ namespace VoiceroidPlugin.Core.Component
 		private void ComboBox_DropDownOpened(object sender, EventArgs e)
 		{
 			this.CreatePresetList();
+
+			//新規登録用の項目も入れ直す。
+			_UsuallyPreset.Add(new PresetComboBoxItem("新規連携作成"));
 		}
 	}
 }

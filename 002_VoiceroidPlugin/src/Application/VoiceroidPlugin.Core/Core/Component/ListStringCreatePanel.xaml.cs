@@ -128,7 +128,12 @@ namespace VoiceroidPlugin.Core.Component
                 if (i != mWrapDataList[i].Index)
                 {
                     mWrapDataList[i].Index = i;
-                    mWrapDataList[i].WordTextBinding.Path.Path = "[" + i + "]";
+                    mWrapDataList[i].WordTextBinding = new Binding("[" + i + "]")
+                    {
+                        Source = mData,
+                        UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
+                    };
+                    mWrapDataList[i].WordTextBox.SetBinding(TextBox.TextProperty, mWrapDataList[i].WordTextBinding);
                 }
             }
         }

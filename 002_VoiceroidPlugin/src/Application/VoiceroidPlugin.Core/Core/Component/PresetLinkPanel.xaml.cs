@@ -52,7 +52,7 @@ namespace VoiceroidPlugin.Core.Component
 
         private void PresetComboBox_DropDownOpened(object sender, System.EventArgs e)
         {
-            CreatePresetList();
+            CreatePresetComboBox();
         }
 
         private void PresetComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -94,7 +94,7 @@ namespace VoiceroidPlugin.Core.Component
                 }
             }
 
-            if (0 == _UsuallyPreset.Count)
+            if (1 == _UsuallyPreset.Count)
             {
                 if (_IsShowErrorMessage)
                 {
