@@ -23,6 +23,16 @@ namespace Yukarinette.Tests
 		}
 
 		[Fact]
+		public void ThePresetReaderReadsAPresetFileThatIsOpenForReadingOnly()
+		{
+			var path = TestHome.Write(Path.Combine("reader", "user.vpc"), UserPresets);
+			using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				Assert.Equal("ゆかりさん（低め）", Yukarinette.Reader.PresetReader.ReadPreset(path)[0].PresetName);
+			}
+		}
+
+		[Fact]
 		public void Voiceroid2PresetsAreTheInstalledVoicesAndTheUserPresets()
 		{
 			var data = Installed("VOICEROID2", "akane_west_emo_44", "unknown_44");

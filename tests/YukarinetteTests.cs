@@ -39,12 +39,24 @@ namespace Yukarinette.Tests
 			Assert.Equal("こんにちは : [LShift]", mod.ToString());
 
 			Assert.Equal(1, mod.IsMatchModButton(new List<ButtonBaseData> { shift }));
-			Assert.Equal(0, mod.IsMatchModButton(new List<ButtonBaseData> { ctrl }));
+			Assert.Equal(-1, mod.IsMatchModButton(new List<ButtonBaseData> { ctrl }));
 			Assert.Equal(-1, mod.IsMatchModButton(new List<ButtonBaseData>()));
 			Assert.Equal(0, new ModButtonData().IsMatchModButton(new List<ButtonBaseData> { shift }));
 			Assert.True(a.IsRegister());
 			a.RemoveModButton(mod);
 			Assert.False(a.IsRegister());
+
+			// the keyboard and joystick loops press and release buttons at the same time
+			var pressed = Yukarinette.Controller.KeyController.Instance.PressButtons;
+			System.Threading.Tasks.Parallel.ForEach(new ButtonBaseData[] { shift, ctrl }, button =>
+			{
+				for (var i = 0; i < 100000; i++)
+				{
+					Yukarinette.Controller.KeyController.Instance.Add(button);
+					Yukarinette.Controller.KeyController.Instance.Remove(button);
+				}
+			});
+			Assert.Empty(pressed);
 		}
 
 		[Fact]

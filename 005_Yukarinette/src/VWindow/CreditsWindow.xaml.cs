@@ -169,7 +169,7 @@ namespace Yukarinette.VWindow
 						
 						// 動画ファイルがあれば動画を再生します
 						if(ret.Info.IsSpecifyMovie && System.IO.File.Exists(ret.Info.MoviePath)){
-							MovieElement.Source = new System.Uri(ret.Info.MoviePath);
+							MovieElement.Source = new System.Uri(System.IO.Path.GetFullPath(ret.Info.MoviePath));
 						} else {
 							// 動画ファイルが無い系
 							String path = System.IO.Path.Combine(Common.AppDir(), @"Movie\default.wmv");

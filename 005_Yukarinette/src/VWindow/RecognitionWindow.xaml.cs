@@ -63,6 +63,11 @@ namespace Yukarinette.VWindow
 			CompositionTarget.Rendering += CompositionTarget_Rendering;
 			MouseHelp.Visibility = Visibility.Visible;
 		}
+
+		private void Window_Closed(object sender, EventArgs e)
+		{
+			CompositionTarget.Rendering -= CompositionTarget_Rendering;
+		}
 		
 		private void Window_Click(object sender, RoutedEventArgs e)
 		{

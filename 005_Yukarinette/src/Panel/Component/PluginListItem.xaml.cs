@@ -67,7 +67,16 @@ namespace Yukarinette.Panel.Component
         private void PluginSetting_Click(object sender, RoutedEventArgs e)
         {
             YukarinetteLogger.Instance.Debug("start.");
-            mPlugin.Setting();
+
+            try
+            {
+                mPlugin.Setting();
+            }
+            catch (YukarinetteException excep)
+            {
+                YukarinetteLogger.Instance.Error(excep);
+                YukarinetteConsoleMessage.Instance.WriteMessage(excep);
+            }
             YukarinetteLogger.Instance.Debug("end.");
         }
     }

@@ -36,22 +36,25 @@ namespace Yukarinette.Controller
         /// </summary>
         public void Add(ButtonBaseData btn)
         {
-            if (PressButtons.Count == 0)
+            lock (PressButtons)
             {
-                PressButtons.Add(btn);
-            }
-            else
-            {
-                for (int i = 0; i < PressButtons.Count; i++)
+                if (PressButtons.Count == 0)
                 {
-                    if (PressButtons[i].No > btn.No)
-                    {
-                        PressButtons.Insert(i, btn);
-                        return;
-                    }
+                    PressButtons.Add(btn);
                 }
+                else
+                {
+                    for (int i = 0; i < PressButtons.Count; i++)
+                    {
+                        if (PressButtons[i].No > btn.No)
+                        {
+                            PressButtons.Insert(i, btn);
+                            return;
+                        }
+                    }
 
-                PressButtons.Add(btn);
+                    PressButtons.Add(btn);
+                }
             }
         }
 
@@ -60,7 +63,10 @@ namespace Yukarinette.Controller
         /// </summary>
         public void Remove(ButtonBaseData btn)
         {
-            PressButtons.Remove(btn);            
+            lock (PressButtons)
+            {
+                PressButtons.Remove(btn);
+            }
         }
         #endregion
     }

@@ -69,11 +69,13 @@ namespace Yukarinette.Data{
             var max = -1;
             var matchWord = "";
 
-            foreach(var mod in ModButtons) {
-                var ret = mod.IsMatchModButton(btns);
-                if(max < ret) {
-                    max = ret;
-                    matchWord = mod.Word;
+            lock(btns) {
+                foreach(var mod in ModButtons) {
+                    var ret = mod.IsMatchModButton(btns);
+                    if(max < ret) {
+                        max = ret;
+                        matchWord = mod.Word;
+                    }
                 }
             }
 

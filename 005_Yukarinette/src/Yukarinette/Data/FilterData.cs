@@ -274,8 +274,12 @@ namespace Yukarinette.Data {
                         proc.BeginErrorReadLine();
 
                         if(proc.WaitForExit(10000)) {
+                            // 非同期の出力読み取りが終わるまで待つ
+                            proc.WaitForExit();
                             var stdout = sb_stdout.ToString().Trim();
                             ret.FilterText = stdout.Length > 0 ? stdout : "";
+                        } else {
+                            proc.Kill();
                         }
                     }
                 } catch(Exception e) {

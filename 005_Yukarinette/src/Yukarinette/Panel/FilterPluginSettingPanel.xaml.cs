@@ -70,7 +70,7 @@ namespace Yukarinette.Panel
             {
                 this.MovieElement.Stop();
                 this.MovieElement.Close();
-                this.MovieElement.Source = new Uri(this.MoviePathTextBox.Text);
+                this.MovieElement.Source = new Uri(Path.GetFullPath(this.MoviePathTextBox.Text));
                 this.MovieElement.Play();
             }
         }

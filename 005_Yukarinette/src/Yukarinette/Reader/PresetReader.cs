@@ -13,7 +13,7 @@ namespace Yukarinette.Reader
         /// </summary>
         public static VoicePreset[] ReadPreset(string filepath)
         {
-            using (var fs = new FileStream(filepath, FileMode.Open))
+            using (var fs = new FileStream(filepath, FileMode.Open, FileAccess.Read))
             using (var sr = new StreamReader(fs, Encoding.UTF8))
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(VoicePreset[]));

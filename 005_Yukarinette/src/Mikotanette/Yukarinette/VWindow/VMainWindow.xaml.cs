@@ -328,7 +328,10 @@ namespace Yukarinette.VWindow
             YukarinetteLogger.Instance.Debug("start.");
 
             FlagManager.Instance.IsSpeech = false;
-            KeyController.Instance.PressButtons.Clear();     // ボタンの長押し対応
+            lock (KeyController.Instance.PressButtons)
+            {
+                KeyController.Instance.PressButtons.Clear();     // ボタンの長押し対応
+            }
 
             YukarinetteLogger.Instance.Debug("end.");
         }

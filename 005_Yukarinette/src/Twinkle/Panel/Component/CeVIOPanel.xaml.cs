@@ -66,7 +66,7 @@ namespace Yukarinette.Panel.Component
                     continue;
                 }
             }
-            catch (YukarinetteException e)
+            catch (Exception e)
             {
                 if(this._IsShowErrorMessage)
                 {

@@ -458,9 +458,14 @@ namespace Yukarinette.Panel.Component
 
             int move = Grid.GetRow(data.WordTextBox);
 
-            for (int i = move; i < _Words.Count; ++i)
+            // 削除した行より下の行を1つ上へ詰める（並べ替え後も行番号で判断する）
+            foreach (WordPanelData child in _Words)
             {
-                WordPanelData child = _Words[i];
+                if (child.RowIndex <= move)
+                {
+                    continue;
+                }
+                int i = --child.RowIndex;
                 Grid.SetRow(child.DragDropPanel, i);
                 Grid.SetRow(child.DragDropDropPanel, i);
                 Grid.SetRow(child.WordTextBox, i);

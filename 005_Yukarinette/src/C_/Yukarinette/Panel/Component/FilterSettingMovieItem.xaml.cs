@@ -455,7 +455,7 @@ namespace Yukarinette.Panel.Component
 
             this.MovieElement.Stop();
             this.MovieElement.Close();
-            this.MovieElement.Source = new Uri(this.MoviePathTextBox.Text);
+            this.MovieElement.Source = new Uri(System.IO.Path.GetFullPath(this.MoviePathTextBox.Text));
             this.MovieElement.Play();
         }
 

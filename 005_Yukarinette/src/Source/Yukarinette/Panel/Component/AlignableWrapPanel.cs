@@ -84,9 +84,11 @@ namespace Yukarinette.Panel.Component
 					if ( childDesiredSize.Width > arrangeBounds.Width )
 					{
 						//arrange the line
-						this.ArrangeLine( accumulatedHeight, childDesiredSize, arrangeBounds.Width, i, ++i );
+						this.ArrangeLine( accumulatedHeight, childDesiredSize, arrangeBounds.Width, i, i + 1 );
 						accumulatedHeight += childDesiredSize.Height;
 						currentLineSize = new Size();
+						firstInLine = i + 1;
+						continue;
 					}
 
 					firstInLine = i;

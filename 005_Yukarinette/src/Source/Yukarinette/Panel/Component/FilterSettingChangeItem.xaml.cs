@@ -328,9 +328,11 @@ namespace Yukarinette.Panel.Component
 			this._UserData.DeleteFilterWord( data.Word );
 
 			int index = Grid.GetRow( data.WordTextBox );
-			for ( int i = index; i < this._Words.Count; ++i )
+			// 削除した行より下の行を1つ上へ詰める（並べ替え後も行番号で判断する）
+			foreach ( WordPanelData moreData in this._Words )
 			{
-				WordPanelData moreData = this._Words[ i ];
+				if ( moreData.RowIndex <= index ) { continue; }
+				int i = --moreData.RowIndex;
 				Grid.SetRow( moreData.DragDropPanel, i );
 				Grid.SetRow( moreData.DragDropDropPanel, i );
 				Grid.SetRow( moreData.WordTextBox, i );

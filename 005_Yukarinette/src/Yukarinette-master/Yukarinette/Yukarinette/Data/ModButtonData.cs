@@ -67,9 +67,10 @@ namespace Yukarinette.Data {
             int count = 0;
             var maxLen = this.ModButtons.Length;
             for (int i = 0; i < maxLen; ++i) {
-                if (btns[i] == this.ModButtons[i]) {
-                    count++;
+                if (btns[i] != this.ModButtons[i]) {
+                    return -1;
                 }
+                count++;
             }
             return count;
         }
