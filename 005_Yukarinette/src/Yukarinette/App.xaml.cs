@@ -50,8 +50,12 @@ namespace Yukarinette
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             YukarinetteLogger.Instance.Fatal(e.ExceptionObject);
-            ShowFatalMessageDialog();
-            Shutdown(-1);
+            // 別スレッドの例外でも、ダイアログと終了はUIスレッドで行う
+            Dispatcher.Invoke(new Action(() =>
+            {
+                ShowFatalMessageDialog();
+                Shutdown(-1);
+            }));
         }
 
         /// <summary>DispatcherUnhandledExceptionハンドラ</summary>

@@ -42,7 +42,11 @@ namespace Yukarinette.Data
                             CreditsWindowController.Instance.Window.DeletePlugin(this);
                         }
                     }
-                }));
+                })).ContinueWith(t =>
+                {
+                    YukarinetteLogger.Instance.Error(t.Exception.InnerException);
+                    YukarinetteConsoleMessage.Instance.WriteMessage(t.Exception.InnerException);
+                }, TaskContinuationOptions.OnlyOnFaulted);
       
             }
         }
@@ -71,7 +75,11 @@ namespace Yukarinette.Data
                             CreditsWindowController.Instance.Window.DeletePlugin(this);
                         }
                     }
-                }));
+                })).ContinueWith(t =>
+                {
+                    YukarinetteLogger.Instance.Error(t.Exception.InnerException);
+                    YukarinetteConsoleMessage.Instance.WriteMessage(t.Exception.InnerException);
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
         }
         private bool _IsVisibly;
@@ -379,7 +387,7 @@ namespace Yukarinette.Data
             {
                 Jimaku = tmpText,
                 Syaberu = presetText + Common.SpeckText(IsHiragana && !ischat ? reading : tmpText) + presetTextCr,
-                SyaberuLen = len * 1.5
+                SyaberuLen = Math.Max(len, 1) * 1.5
             };
         }
 
@@ -418,6 +426,7 @@ namespace Yukarinette.Data
                 {
                     YukarinetteLogger.Instance.Error(e);
                     YukarinetteConsoleMessage.Instance.WriteMessage(e);
+                    CreditsWindowController.Instance.Window.EndCredtis(this);
                 }
 
             }
@@ -459,6 +468,7 @@ namespace Yukarinette.Data
                 {
                     YukarinetteLogger.Instance.Error(e);
                     YukarinetteConsoleMessage.Instance.WriteMessage(e);
+                    CreditsWindowController.Instance.Window.EndCredtis(this);
                 }
 
             }
@@ -499,6 +509,7 @@ namespace Yukarinette.Data
                 {
                     YukarinetteLogger.Instance.Error(e);
                     YukarinetteConsoleMessage.Instance.WriteMessage(e);
+                    CreditsWindowController.Instance.Window.EndCredtis(this);
                 }
 
             }
@@ -557,6 +568,7 @@ namespace Yukarinette.Data
                 {
                     YukarinetteLogger.Instance.Error(e);
                     YukarinetteConsoleMessage.Instance.WriteMessage(e);
+                    CreditsWindowController.Instance.Window.EndCredtis(this);
                 }
 
             }
