@@ -35,7 +35,7 @@ namespace Yukarinette.Plugin.Other {
 
             // 既にプロセスが起動しているか確認.
             foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(tamiyasuPath))) {
-                if (tamiyasuPath == p.MainModule.FileName) {
+                if (string.Equals(tamiyasuPath, p.MainModule.FileName, StringComparison.OrdinalIgnoreCase)) {
                     YukarinetteLogger.Instance.Info("tamiyasu talk process executed.");
                     YukarinetteLogger.Instance.Debug("end.");
                     return;
@@ -73,7 +73,7 @@ namespace Yukarinette.Plugin.Other {
 
             // 既にプロセスが起動しているか確認.
             foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(tamiyasuPath))) {
-                if (tamiyasuPath == p.MainModule.FileName) {
+                if (string.Equals(tamiyasuPath, p.MainModule.FileName, StringComparison.OrdinalIgnoreCase)) {
                     // プロセスの設定.
                     ProcessStartInfo i = new ProcessStartInfo();
                     i.FileName = tamiyasuPath;

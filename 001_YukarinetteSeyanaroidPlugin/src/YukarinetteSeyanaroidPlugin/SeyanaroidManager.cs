@@ -36,7 +36,7 @@ namespace Yukarinette.Plugin.Other
 			YukarinetteLogger.Instance.Debug($"start. seyanaroidPath={seyanaroidPath}");
 			foreach (Process p in System.Diagnostics.Process.GetProcessesByName(Path.GetFileNameWithoutExtension(seyanaroidPath)))
 			{
-				if (seyanaroidPath == p.MainModule.FileName)
+				if (string.Equals(seyanaroidPath, p.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
 				{
 					YukarinetteLogger.Instance.Info("seyanaroid process discovery.");
 					if (iswait)

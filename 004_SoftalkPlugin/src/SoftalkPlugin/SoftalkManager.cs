@@ -75,7 +75,7 @@ namespace Yukarinette.Plugin.Other
             Process[] ps = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(softalkPath));
             foreach (Process p in ps)
             {
-                if (softalkPath == p.MainModule.FileName)
+                if (string.Equals(softalkPath, p.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
                 {
                     YukarinetteLogger.Instance.Info("softalk process discovery.");
 

@@ -304,7 +304,7 @@ namespace VoiceroidPlugin.Core
         {
             foreach (Process proc in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exePath)))
             {
-                if (exePath == proc.MainModule.FileName)
+                if (string.Equals(exePath, proc.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
@@ -324,7 +324,7 @@ namespace VoiceroidPlugin.Core
             {
                 foreach (Process proc in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exePath)))
                 {
-                    if (exePath == proc.MainModule.FileName)
+                    if (string.Equals(exePath, proc.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
                     {
                         while (IntPtr.Zero == proc.MainWindowHandle)
                         {

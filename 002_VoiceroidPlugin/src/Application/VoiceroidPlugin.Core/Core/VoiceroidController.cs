@@ -193,7 +193,7 @@ namespace VoiceroidPlugin.Core
             var p = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exePath));
             foreach (var t in p)
             {
-                if (exePath != t.MainModule.FileName)
+                if (!string.Equals(exePath, t.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
                     continue;
 
                 YukarinetteLogger.Instance.Info(_Name + " process discovery.");
