@@ -144,6 +144,11 @@ namespace VoiceroidPlugin.Core.Component
 				_UsuallyPreset.Add(new PresetComboBoxItem(data.PresetName));
 				warnImage.Visibility = Visibility.Visible;
 			}
+			else if(_GridDataList.Exists(x => x.LinkData.PresetName == data.PresetName && x.WarnImage.Visibility == Visibility.Visible))
+			{
+				//作成済みの行と同じ未認識プリセット
+				warnImage.Visibility = Visibility.Visible;
+			}
 
 			comboBox.DropDownOpened += this.ComboBox_DropDownOpened;
 			comboBox.SelectionChanged += this.ComboBox_SelectionChanged;
