@@ -64,15 +64,13 @@ namespace Yukarinette.Data {
             if (btns.Count < this.ModButtons.Length) {
                 return -1;
             }
-            int count = 0;
             var maxLen = this.ModButtons.Length;
             for (int i = 0; i < maxLen; ++i) {
                 if (btns[i] != this.ModButtons[i]) {
                     return -1;
                 }
-                count++;
             }
-            return count;
+            return maxLen;
         }
 
         /// <summary>
