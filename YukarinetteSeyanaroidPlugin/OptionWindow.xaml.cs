@@ -1,4 +1,3 @@
-using Yukarinette.Plugin.Other;
 using System;
 using System.IO;
 using System.Windows;

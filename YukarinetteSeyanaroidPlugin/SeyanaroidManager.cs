@@ -1,4 +1,3 @@
-using Yukarinette.Plugin.Other;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -34,7 +33,7 @@ namespace Yukarinette.Plugin.Other
 		public AutomationElement getSeyanaroidApp(string seyanaroidPath, bool iswait = true)
 		{
 			YukarinetteLogger.Instance.Debug($"start. seyanaroidPath={seyanaroidPath}");
-			foreach (Process p in System.Diagnostics.Process.GetProcessesByName(Path.GetFileNameWithoutExtension(seyanaroidPath)))
+			foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(seyanaroidPath)))
 			{
 				if (string.Equals(seyanaroidPath, p.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
 				{
@@ -46,7 +45,7 @@ namespace Yukarinette.Plugin.Other
 						sw.Start();
 						while (IntPtr.Zero == p.MainWindowHandle)
 						{
-							System.Threading.Thread.Sleep(100);
+							Thread.Sleep(100);
 							if (15000 <= sw.ElapsedMilliseconds)
 							{
 								YukarinetteLogger.Instance.Error("seyanaroid process wait error.");
@@ -96,7 +95,7 @@ namespace Yukarinette.Plugin.Other
 			sw.Start();
 			while (IntPtr.Zero == _SeyanaroidProcess.MainWindowHandle)
 			{
-				System.Threading.Thread.Sleep(100);
+				Thread.Sleep(100);
 				if (15000 <= sw.ElapsedMilliseconds)
 				{
 					YukarinetteLogger.Instance.Error("seyanaroid process wait error.");

@@ -1,4 +1,3 @@
-using Yukarinette.Plugin.Other;
 using System.Diagnostics;
 using System.Xml.Serialization;
 using System.Windows;
