@@ -50,24 +50,24 @@ namespace Yukarinette.Plugin.Other {
             YukarinetteLogger.Instance.Debug("start.");
 
             // ダイアログのディレクトリを調整.
-            string dialog = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+            string initDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
             if (0 < TamiyasuTalkPathTextBox.Text.Length && File.Exists(TamiyasuTalkPathTextBox.Text)) {
-                dialog = Path.GetDirectoryName(TamiyasuTalkPathTextBox.Text);
+                initDirectory = Path.GetDirectoryName(TamiyasuTalkPathTextBox.Text);
             }
 
             // ダイアログの作成.
-            OpenFileDialog f = new OpenFileDialog {
+            OpenFileDialog dialog = new OpenFileDialog {
                 FileName = "vrx.exe",
-                InitialDirectory = dialog,
+                InitialDirectory = initDirectory,
                 Filter = "民安★TALK (*.exe)|*.exe",
                 Title = "民安★TALK の実行ファイルを指定してください。"
             };
 
             // ダイアログの表示.
             YukarinetteLogger.Instance.Info("dialog open.");
-            if (f.ShowDialog().Value) {
+            if (dialog.ShowDialog().Value) {
                 YukarinetteLogger.Instance.Info("dialog ok.");
-                TamiyasuTalkPathTextBox.Text = f.FileName;
+                TamiyasuTalkPathTextBox.Text = dialog.FileName;
             }
             YukarinetteLogger.Instance.Debug("end.");
         }

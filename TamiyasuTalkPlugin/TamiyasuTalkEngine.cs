@@ -75,16 +75,16 @@ namespace Yukarinette.Plugin.Other {
             foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(tamiyasuPath))) {
                 if (string.Equals(tamiyasuPath, p.MainModule.FileName, StringComparison.OrdinalIgnoreCase)) {
                     // プロセスの設定.
-                    ProcessStartInfo i = new ProcessStartInfo();
-                    i.FileName = tamiyasuPath;
-                    i.Arguments = text;
-                    i.CreateNoWindow = true;
-                    i.UseShellExecute = false;
+                    ProcessStartInfo info = new ProcessStartInfo();
+                    info.FileName = tamiyasuPath;
+                    info.Arguments = text;
+                    info.CreateNoWindow = true;
+                    info.UseShellExecute = false;
 
                     // プロセスの起動.
                     YukarinetteLogger.Instance.Info("speech start. text=" + text);
-                    using (Process tmp = Process.Start(i)) {
-                        if (tmp.WaitForExit(15000) == false) {
+                    using (Process speech = Process.Start(info)) {
+                        if (!speech.WaitForExit(15000)) {
                             YukarinetteLogger.Instance.Error("tamiyasu talk speech wait error.");
                             throw new TimeoutException("Tamiyasu Talk process has been waiting 15 seconds, start-up was not completed.");
                         }

@@ -1,6 +1,3 @@
-using System.IO;
-
-
 namespace Yukarinette.Plugin.Other {
     // @see 民安★TALK接続用プラグイン.
     public class TamiyasuTalkPlugin : IYukarinetteInterface {
