@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Automation;
 
@@ -72,8 +73,7 @@ namespace Yukarinette.Plugin.Other
         {
             YukarinetteLogger.Instance.Debug("start. softalkPath=" + softalkPath);
 
-            Process[] ps = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(softalkPath));
-            foreach (Process p in ps)
+            foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(softalkPath)))
             {
                 if (string.Equals(softalkPath, p.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
                 {
@@ -87,13 +87,13 @@ namespace Yukarinette.Plugin.Other
                         while (IntPtr.Zero == p.MainWindowHandle)
                         {
                             // UIコントロールをアクティブ状態にするため、待機する
-                            System.Threading.Thread.Sleep(100);
+                            Thread.Sleep(100);
 
                             if (15000 <= sw.ElapsedMilliseconds)
                             {
                                 YukarinetteLogger.Instance.Error("softalk process wait error.");
 
-                                throw new TimeoutException(string.Format("Softalk process has been waiting 15 seconds, start-up was not completed."));
+                                throw new TimeoutException("Softalk process has been waiting 15 seconds, start-up was not completed.");
                             }
                         }
                     }
@@ -152,13 +152,13 @@ namespace Yukarinette.Plugin.Other
             while (IntPtr.Zero == _SoftalkProcess.MainWindowHandle)
             {
                 // UIコントロールをアクティブ状態にするため、待機する
-                System.Threading.Thread.Sleep(100);
+                Thread.Sleep(100);
 
                 if (15000 <= sw.ElapsedMilliseconds)
                 {
                     YukarinetteLogger.Instance.Error("softalk process wait error.");
 
-                    throw new TimeoutException(string.Format("Softalk process has been waiting 15 seconds, start-up was not completed."));
+                    throw new TimeoutException("Softalk process has been waiting 15 seconds, start-up was not completed.");
                 }
             }
 
@@ -190,7 +190,7 @@ namespace Yukarinette.Plugin.Other
                     try
                     {
                         // 100ms 待機し再度プロセス情報を確認
-                        System.Threading.Thread.Sleep(100);
+                        Thread.Sleep(100);
 
                         // SoftalkのFormWindow要素が取れない場合は再度要素を取得する
                         if (null != _WaitElement)
@@ -376,17 +376,16 @@ namespace Yukarinette.Plugin.Other
                 YukarinetteLogger.Instance.Info("speech start. text=" + text);
 
                 // Softalkの入力に対する読み上げを行う
-                IntPtr hresult;
-                hresult = SendMessage(_EdithWnd, 0x000c, IntPtr.Zero, text);
+                IntPtr hresult = SendMessage(_EdithWnd, 0x000c, IntPtr.Zero, text);
                 YukarinetteLogger.Instance.Info("Edit sendmessage ret=" + hresult.ToString());
 
-                hresult = SendMessage(_SpeakhWnd, 0x00F5, IntPtr.Zero, (string)null);
+                hresult = SendMessage(_SpeakhWnd, 0x00F5, IntPtr.Zero, null);
                 YukarinetteLogger.Instance.Info("Button sendmessage ret=" + hresult.ToString());
 
                 // Softalkの読み上げが完了するまで待つ
                 while (!_WaitElement.Current.IsEnabled)
                 {
-                    System.Threading.Thread.Sleep(100);
+                    Thread.Sleep(100);
                 }
 
                 YukarinetteLogger.Instance.Info("speech end.");
