@@ -35,7 +35,7 @@ namespace VoiceroidPlugin.Core
 		/// <summary>
 		/// 無効
 		/// </summary>
-		private const int ACC_STATE_DESABLE = 0x00000001;
+		private const int ACC_STATE_DISABLE = 0x00000001;
 
 		#endregion
 
@@ -120,7 +120,7 @@ namespace VoiceroidPlugin.Core
 		/// </summary>
 		public bool IsEnabled
 		{
-			get { return ((int)_Accessible.accState[VARCHILD_SELF] & ACC_STATE_DESABLE) == 0; }
+			get { return ((int)_Accessible.accState[VARCHILD_SELF] & ACC_STATE_DISABLE) == 0; }
 		}
 
 		/// <summary>
@@ -145,7 +145,7 @@ namespace VoiceroidPlugin.Core
 
 				for (int i = 0; i < cObtained; i++)
 				{
-					ret.Add(new MSAA((Accessibility.IAccessible)(children[i])));
+					ret.Add(new MSAA((Accessibility.IAccessible)children[i]));
 				}
 
 				return ret;
