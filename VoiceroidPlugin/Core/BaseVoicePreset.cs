@@ -14,7 +14,7 @@ namespace VoiceroidPlugin.Core
     public abstract class BaseVoicePreset
     {
         /// <summary>標準プリセット認識情報。</summary>
-        protected List<DefaultPresetData> _PrisetList = new List<DefaultPresetData>();
+        protected List<DefaultPresetData> _PresetList = new List<DefaultPresetData>();
 
         public abstract string[] DefaultPresetStringList();
 
@@ -23,7 +23,7 @@ namespace VoiceroidPlugin.Core
             using (MemoryStream stream = new MemoryStream()) {
                 using (StreamReader reader = new StreamReader(stream)) {
                     DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(List<DefaultPresetData>));
-                    serializer.WriteObject(stream, _PrisetList);
+                    serializer.WriteObject(stream, _PresetList);
                     stream.Position = 0;
                     return reader.ReadToEnd().Replace("},{", "},\n{");
                 }

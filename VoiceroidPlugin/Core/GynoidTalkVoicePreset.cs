@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Xml.Serialization;
 using Yukarinette;
@@ -24,9 +25,9 @@ namespace VoiceroidPlugin.Core
         {
             _Data = data;
             // デフォルトのプリセット認識情報を作る
-            _PrisetList.Add(new DefaultPresetData("hime_44", "鳴花ヒメ"));
-            _PrisetList.Add(new DefaultPresetData("mikoto_44", "鳴花ミコト"));
-            _PrisetList.Add(new DefaultPresetData("flower_44", "flower"));
+            _PresetList.Add(new DefaultPresetData("hime_44", "鳴花ヒメ"));
+            _PresetList.Add(new DefaultPresetData("mikoto_44", "鳴花ミコト"));
+            _PresetList.Add(new DefaultPresetData("flower_44", "flower"));
         }
 
         /// <summary>
@@ -41,8 +42,7 @@ namespace VoiceroidPlugin.Core
             }
 
             // プリセットファイルが在るはずのフォルダパス
-            string presetDirPath;
-            presetDirPath = Path.Combine(Path.GetDirectoryName(_Data.Voiceroid2Path), "Voice");
+            string presetDirPath = Path.Combine(Path.GetDirectoryName(_Data.Voiceroid2Path), "Voice");
             if (!Directory.Exists(presetDirPath)) {
                 throw new YukarinetteException("標準プリセットの認識に失敗しました。\nガイノイドTalk実行ファイルの設定を見直してください。");
             }
@@ -55,8 +55,7 @@ namespace VoiceroidPlugin.Core
                 }
                 // JSON読み込み
                 using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(json))) {
-                    System.Runtime.Serialization.Json.DataContractJsonSerializer serializer =
-                        new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(DefaultPresetData[]));
+                    DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(DefaultPresetData[]));
                     presetDatas = (DefaultPresetData[])serializer.ReadObject(stream);
                 }
             } catch (Exception ex) {

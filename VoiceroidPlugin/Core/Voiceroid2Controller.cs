@@ -186,12 +186,12 @@ namespace VoiceroidPlugin.Core
         {
             YukarinetteLogger.Instance.Debug($"start. path={exePath}");
 
-            ProcessStartInfo pri = new ProcessStartInfo();
-            pri.FileName = exePath;
-            pri.WorkingDirectory = Path.GetDirectoryName(exePath);
-            pri.CreateNoWindow = true;
-            pri.UseShellExecute = false;
-            _Voiceroid2Process = Process.Start(pri);
+            ProcessStartInfo startInfo = new ProcessStartInfo();
+            startInfo.FileName = exePath;
+            startInfo.WorkingDirectory = Path.GetDirectoryName(exePath);
+            startInfo.CreateNoWindow = true;
+            startInfo.UseShellExecute = false;
+            _Voiceroid2Process = Process.Start(startInfo);
             YukarinetteLogger.Instance.Info($"{_Name} execute.");
 
             AutomationElement vr2Form = null;
@@ -326,19 +326,19 @@ namespace VoiceroidPlugin.Core
                 {
                     if (string.Equals(exePath, proc.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
                     {
-                        while (IntPtr.Zero == proc.MainWindowHandle)
+                        if (IntPtr.Zero == proc.MainWindowHandle)
                         {
                             return null;
                         }
                     
-                        AutomationElement mode = AutomationElement.FromHandle(proc.MainWindowHandle);
+                        AutomationElement form = AutomationElement.FromHandle(proc.MainWindowHandle);
 
-                        if (0 != mode.Current.Name.ToUpper().IndexOf(_Name.ToUpper()))
+                        if (0 != form.Current.Name.ToUpper().IndexOf(_Name.ToUpper()))
                         {
                             return null;
                         }
 
-                        return mode;
+                        return form;
                     }
                 }
 

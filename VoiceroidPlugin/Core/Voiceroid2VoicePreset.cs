@@ -22,26 +22,26 @@ namespace VoiceroidPlugin.Core
             _Data = data;
 
             // 標準プリセットの表示順を登録
-            _PrisetList.Add(new DefaultPresetData("yukari_emo_44",      "結月ゆかり"));
-            _PrisetList.Add(new DefaultPresetData("akane_west_emo_44",  "琴葉 茜"));
-            _PrisetList.Add(new DefaultPresetData("aoi_emo_44",         "琴葉 葵"));
-            _PrisetList.Add(new DefaultPresetData("akari_44",           "紲星あかり"));
-            _PrisetList.Add(new DefaultPresetData("sora_44",            "桜乃そら"));
-            _PrisetList.Add(new DefaultPresetData("itako_44",           "東北イタコ"));
-            _PrisetList.Add(new DefaultPresetData("tsuina_44",          "ついなちゃん（標準語）"));
-            _PrisetList.Add(new DefaultPresetData("tsuina_west_44",     "ついなちゃん（関西弁）"));
-            _PrisetList.Add(new DefaultPresetData("yuzuru_emo_44",      "伊織 弓鶴"));
-            _PrisetList.Add(new DefaultPresetData("yukari_44",          "結月ゆかり(v1)"));
-            _PrisetList.Add(new DefaultPresetData("tamiyasu_44",        "民安ともえ(v1)"));
-            _PrisetList.Add(new DefaultPresetData("zunko_44",           "東北ずん子(v1)"));
-            _PrisetList.Add(new DefaultPresetData("akane_west_44",      "琴葉 茜(v1)"));
-            _PrisetList.Add(new DefaultPresetData("aoi_44",             "琴葉 葵(v1)"));
-            _PrisetList.Add(new DefaultPresetData("kiritan_44",         "東北きりたん(v1)"));
-            _PrisetList.Add(new DefaultPresetData("kou_44",             "水奈瀬コウ(v1)"));
-            _PrisetList.Add(new DefaultPresetData("seika_44",           "京町セイカ(v1)"));
-            _PrisetList.Add(new DefaultPresetData("yoshidakun_44",      "鷹の爪 吉田くん(v1)"));
-            _PrisetList.Add(new DefaultPresetData("shouta_44",          "月読ショウタ(v1)"));
-            _PrisetList.Add(new DefaultPresetData("ai_44",              "月読アイ(v1)"));
+            _PresetList.Add(new DefaultPresetData("yukari_emo_44",      "結月ゆかり"));
+            _PresetList.Add(new DefaultPresetData("akane_west_emo_44",  "琴葉 茜"));
+            _PresetList.Add(new DefaultPresetData("aoi_emo_44",         "琴葉 葵"));
+            _PresetList.Add(new DefaultPresetData("akari_44",           "紲星あかり"));
+            _PresetList.Add(new DefaultPresetData("sora_44",            "桜乃そら"));
+            _PresetList.Add(new DefaultPresetData("itako_44",           "東北イタコ"));
+            _PresetList.Add(new DefaultPresetData("tsuina_44",          "ついなちゃん（標準語）"));
+            _PresetList.Add(new DefaultPresetData("tsuina_west_44",     "ついなちゃん（関西弁）"));
+            _PresetList.Add(new DefaultPresetData("yuzuru_emo_44",      "伊織 弓鶴"));
+            _PresetList.Add(new DefaultPresetData("yukari_44",          "結月ゆかり(v1)"));
+            _PresetList.Add(new DefaultPresetData("tamiyasu_44",        "民安ともえ(v1)"));
+            _PresetList.Add(new DefaultPresetData("zunko_44",           "東北ずん子(v1)"));
+            _PresetList.Add(new DefaultPresetData("akane_west_44",      "琴葉 茜(v1)"));
+            _PresetList.Add(new DefaultPresetData("aoi_44",             "琴葉 葵(v1)"));
+            _PresetList.Add(new DefaultPresetData("kiritan_44",         "東北きりたん(v1)"));
+            _PresetList.Add(new DefaultPresetData("kou_44",             "水奈瀬コウ(v1)"));
+            _PresetList.Add(new DefaultPresetData("seika_44",           "京町セイカ(v1)"));
+            _PresetList.Add(new DefaultPresetData("yoshidakun_44",      "鷹の爪 吉田くん(v1)"));
+            _PresetList.Add(new DefaultPresetData("shouta_44",          "月読ショウタ(v1)"));
+            _PresetList.Add(new DefaultPresetData("ai_44",              "月読アイ(v1)"));
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace VoiceroidPlugin.Core
         /// <returns>標準プリセットの名称一覧</returns>
         public override string[] DefaultPresetStringList()
         {
-            if (!System.IO.File.Exists(_Data.Voiceroid2Path))
+            if (!File.Exists(_Data.Voiceroid2Path))
             {
                 throw new YukarinetteException("標準プリセットの認識に失敗しました。\nVOICEROID2実行ファイルの設定を見直してください。");
             }
@@ -73,7 +73,7 @@ namespace VoiceroidPlugin.Core
 
                 using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(defaultPresetJson)))
                 {
-                    defaultPresetDatas = (DefaultPresetData[])(new DataContractJsonSerializer(typeof(DefaultPresetData[]))).ReadObject(stream);
+                    defaultPresetDatas = (DefaultPresetData[])new DataContractJsonSerializer(typeof(DefaultPresetData[])).ReadObject(stream);
                 }
             }
             catch (Exception error)
@@ -104,7 +104,7 @@ namespace VoiceroidPlugin.Core
         /// <returns>ユーザープリセットの名称一覧</returns>
         public override string[] UserPresetStringList()
         {
-            if (!System.IO.File.Exists(_Data.Voiceroid2PresetPath))
+            if (!File.Exists(_Data.Voiceroid2PresetPath))
             {
                 throw new YukarinetteException("ユーザープリセットの認識に失敗しました。\nユーザープリセットファイルの設定を見直してください。");
             }
@@ -113,7 +113,7 @@ namespace VoiceroidPlugin.Core
 
             try
             {
-                using (System.IO.StreamReader sr = new System.IO.StreamReader(_Data.Voiceroid2PresetPath, Encoding.UTF8))
+                using (StreamReader sr = new StreamReader(_Data.Voiceroid2PresetPath, Encoding.UTF8))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(VoicePreset[]));
                     readData = (VoicePreset[])serializer.Deserialize(sr);

@@ -190,10 +190,9 @@ namespace VoiceroidPlugin.Core
         {
             YukarinetteLogger.Instance.Debug("start. path=" + exePath);
 
-            var p = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exePath));
-            foreach (var t in p)
+            foreach (var process in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exePath)))
             {
-                if (!string.Equals(exePath, t.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(exePath, process.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
                     continue;
 
                 YukarinetteLogger.Instance.Info(_Name + " process discovery.");
@@ -202,7 +201,7 @@ namespace VoiceroidPlugin.Core
                 {
                     // ウィンドウハンドルが作られるまでここで待つ
                     var sw = Stopwatch.StartNew();
-                    while (IntPtr.Zero == t.MainWindowHandle)
+                    while (IntPtr.Zero == process.MainWindowHandle)
                     {
                         Thread.Sleep(250);
                         if (15000 <= sw.ElapsedMilliseconds)
@@ -214,7 +213,7 @@ namespace VoiceroidPlugin.Core
                 }
                 else
                 {
-                    if (IntPtr.Zero == t.MainWindowHandle)
+                    if (IntPtr.Zero == process.MainWindowHandle)
                     {
                         YukarinetteLogger.Instance.Debug("end. return=null");
                         return null;
@@ -223,7 +222,7 @@ namespace VoiceroidPlugin.Core
 
                 YukarinetteLogger.Instance.Info(_Name + " window recognition.");
 
-                var form = AutomationElement.FromHandle(t.MainWindowHandle);
+                var form = AutomationElement.FromHandle(process.MainWindowHandle);
 
                 var window = (WindowPattern)form.GetCurrentPattern(WindowPattern.Pattern);
 
@@ -266,10 +265,10 @@ namespace VoiceroidPlugin.Core
 
             YukarinetteLogger.Instance.Info(_Name + " window recognition.");
 
-            var fm = AutomationElement.FromHandle(_Process.MainWindowHandle);
+            var form = AutomationElement.FromHandle(_Process.MainWindowHandle);
 
             YukarinetteLogger.Instance.Debug("end. return=vform");
-            return fm;
+            return form;
         }
 
 

@@ -2,18 +2,17 @@ using System.Runtime.Serialization;
 
 namespace VoiceroidPlugin.Core.Data
 {
-    [DataContractAttribute()]
+    [DataContract]
     public class DefaultPresetData
     {
-        [DataMemberAttribute()]
+        [DataMember]
         public string Dir { get; set; }
 
-        [DataMemberAttribute()]
+        [DataMember]
         public string Name { get; set; }
 
 
         public DefaultPresetData(string dir, string name)
-
         {
             Dir = dir;
             Name = name;

@@ -1,6 +1,3 @@
-using VoiceroidPlugin.Core.Component;
-using Yukarinette;
-
 namespace VoiceroidPlugin.Core.Data
 {
     public class VoicePreset
