@@ -133,7 +133,7 @@ namespace VoiceroidPlugin.Core
         {
             YukarinetteLogger.Instance.Debug($"start. path={exePath}");
 
-            if (!IsExistVoiceroid2Proccess(exePath))
+            if (!IsExistVoiceroid2Process(exePath))
             {
                 YukarinetteLogger.Instance.Debug("end. return=null");
                 return null;
@@ -300,7 +300,7 @@ namespace VoiceroidPlugin.Core
         /// </summary>
         /// <param name="exePath">VOICEROID2実行ファイルパス</param>
         /// <returns>true=生存／false=プロセスなし</returns>
-        private bool IsExistVoiceroid2Proccess(string exePath)
+        private bool IsExistVoiceroid2Process(string exePath)
         {
             foreach (Process proc in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exePath)))
             {
