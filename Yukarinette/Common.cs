@@ -195,7 +195,7 @@ namespace Yukarinette
 		/// </summary>
 		/// <param name="text">指定の文字列。</param>
 		/// <returns>「。」を付加した文字列。</returns>
-		public static string SpeckText(string text)
+		public static string SpeakText(string text)
 		{
 			var flag = true;
 			while (flag) {

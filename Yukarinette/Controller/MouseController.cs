@@ -164,7 +164,7 @@ namespace Yukarinette.Controller
                                 if (data.IsRelease)
                                 {
                                     data.IsRelease = false;
-                                    data.Speach(KeyController.Instance.PressButtons);
+                                    data.Speech(KeyController.Instance.PressButtons);
 
                                     key.Add(data);
                                 }

@@ -64,7 +64,7 @@ namespace Yukarinette.Data{
         /// モディファイアキーを一番含んでいるワードを発声する
         /// </summary>
         /// <param name="btns"></param>
-        public void Speach(List<ButtonBaseData> btns) {
+        public void Speech(List<ButtonBaseData> btns) {
 
             var max = -1;
             var matchWord = "";

@@ -353,7 +353,7 @@ namespace Yukarinette.Data
             }
         }
 
-        private SpeakTxt CreateSpeckTxt(FilterResult ret, bool ischat = false)
+        private SpeakTxt CreateSpeakTxt(FilterResult ret, bool ischat = false)
         {
             var jimaku = ret.FilterText;
             var presetText = "";
@@ -386,7 +386,7 @@ namespace Yukarinette.Data
             return new SpeakTxt
             {
                 Jimaku = tmpText,
-                Syaberu = presetText + Common.SpeckText(IsHiragana && !ischat ? reading : tmpText) + presetTextCr,
+                Syaberu = presetText + Common.SpeakText(IsHiragana && !ischat ? reading : tmpText) + presetTextCr,
                 SyaberuLen = Math.Max(len, 1) * 1.5
             };
         }
@@ -406,7 +406,7 @@ namespace Yukarinette.Data
                 try
                 {
                     YukarinetteLogger.Instance.Info("plugin before speech start. plugin=" + Name);
-                    var spTxt = CreateSpeckTxt(ret);
+                    var spTxt = CreateSpeakTxt(ret);
 
                     if (_Plugin.CreditsMode == IYukarinetteInterface.PluginCreditsMode.BEFORE)
                     {
@@ -414,7 +414,7 @@ namespace Yukarinette.Data
                         _LipSyncStopwatch.Restart();
                         _Plugin.BeforeSpeech(spTxt.Syaberu);
                         _LipSyncStopwatch.Stop();
-                        CreditsWindowController.Instance.Window.EndCredtis(this);
+                        CreditsWindowController.Instance.Window.EndCredits(this);
                         DetailCreditsCharacter.LipSyncAnimation.Jikan = (uint)(_LipSyncStopwatch.ElapsedMilliseconds / spTxt.SyaberuLen);
                     }
                     else
@@ -426,7 +426,7 @@ namespace Yukarinette.Data
                 {
                     YukarinetteLogger.Instance.Error(e);
                     YukarinetteConsoleMessage.Instance.WriteMessage(e);
-                    CreditsWindowController.Instance.Window.EndCredtis(this);
+                    CreditsWindowController.Instance.Window.EndCredits(this);
                 }
 
             }
@@ -447,7 +447,7 @@ namespace Yukarinette.Data
                 try
                 {
                     YukarinetteLogger.Instance.Info("plugin speech start. plugin=" + Name);
-                    var spTxt = CreateSpeckTxt(ret);
+                    var spTxt = CreateSpeakTxt(ret);
 
                     if (_Plugin.CreditsMode == IYukarinetteInterface.PluginCreditsMode.TRUE)
                     {
@@ -455,7 +455,7 @@ namespace Yukarinette.Data
                         _LipSyncStopwatch.Restart();
                         _Plugin.Speech(spTxt.Syaberu);
                         _LipSyncStopwatch.Stop();
-                        CreditsWindowController.Instance.Window.EndCredtis(this);
+                        CreditsWindowController.Instance.Window.EndCredits(this);
                         DetailCreditsCharacter.LipSyncAnimation.Jikan = (uint)(_LipSyncStopwatch.ElapsedMilliseconds / spTxt.SyaberuLen);
                     }
                     else
@@ -468,7 +468,7 @@ namespace Yukarinette.Data
                 {
                     YukarinetteLogger.Instance.Error(e);
                     YukarinetteConsoleMessage.Instance.WriteMessage(e);
-                    CreditsWindowController.Instance.Window.EndCredtis(this);
+                    CreditsWindowController.Instance.Window.EndCredits(this);
                 }
 
             }
@@ -489,7 +489,7 @@ namespace Yukarinette.Data
                 try
                 {
                     YukarinetteLogger.Instance.Info("plugin after speech start. plugin=" + Name);
-                    var spTxt = CreateSpeckTxt(ret);
+                    var spTxt = CreateSpeakTxt(ret);
 
                     if (_Plugin.CreditsMode == IYukarinetteInterface.PluginCreditsMode.AFTER)
                     {
@@ -497,7 +497,7 @@ namespace Yukarinette.Data
                         _LipSyncStopwatch.Restart();
                         _Plugin.AfterSpeech(spTxt.Syaberu);
                         _LipSyncStopwatch.Stop();
-                        CreditsWindowController.Instance.Window.EndCredtis(this);
+                        CreditsWindowController.Instance.Window.EndCredits(this);
                         DetailCreditsCharacter.LipSyncAnimation.Jikan = (uint)(_LipSyncStopwatch.ElapsedMilliseconds / spTxt.SyaberuLen);
                     }
                     else
@@ -509,7 +509,7 @@ namespace Yukarinette.Data
                 {
                     YukarinetteLogger.Instance.Error(e);
                     YukarinetteConsoleMessage.Instance.WriteMessage(e);
-                    CreditsWindowController.Instance.Window.EndCredtis(this);
+                    CreditsWindowController.Instance.Window.EndCredits(this);
                 }
 
             }
@@ -543,7 +543,7 @@ namespace Yukarinette.Data
                             return;
                         }                        
 
-                        var spTxt = CreateSpeckTxt(ret, true);
+                        var spTxt = CreateSpeakTxt(ret, true);
                         CreditsWindowController.Instance.Window.StartCredits(this, spTxt.Jimaku);
                         _LipSyncStopwatch.Restart();
                         switch (_Plugin.CreditsMode)
@@ -559,7 +559,7 @@ namespace Yukarinette.Data
                                 break;
                         }
                         _LipSyncStopwatch.Stop();
-                        CreditsWindowController.Instance.Window.EndCredtis(this);
+                        CreditsWindowController.Instance.Window.EndCredits(this);
                         DetailCreditsCharacter.LipSyncAnimation.Jikan = (uint)(_LipSyncStopwatch.ElapsedMilliseconds / spTxt.SyaberuLen);
 
                     }
@@ -568,7 +568,7 @@ namespace Yukarinette.Data
                 {
                     YukarinetteLogger.Instance.Error(e);
                     YukarinetteConsoleMessage.Instance.WriteMessage(e);
-                    CreditsWindowController.Instance.Window.EndCredtis(this);
+                    CreditsWindowController.Instance.Window.EndCredits(this);
                 }
 
             }

@@ -12,7 +12,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// CreditsDetailPanel.xaml の相互作用ロジック
     /// </summary>
-    public partial class CreditsDetailPanel : UserControl, IPanelIntarface
+    public partial class CreditsDetailPanel : UserControl, IPanelInterface
     {
         // 親インスタンス
         private VMainWindow _Owner;

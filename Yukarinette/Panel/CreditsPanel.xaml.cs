@@ -13,7 +13,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// CreditsPanel.xaml の相互作用ロジック
     /// </summary>
-    public partial class CreditsPanel : UserControl, IPanelIntarface
+    public partial class CreditsPanel : UserControl, IPanelInterface
     {
          private VMainWindow Owner { get; set; }
 
@@ -89,7 +89,7 @@ namespace Yukarinette.Panel
         /// 左ペインの表示パネルを変更する
         /// </summary>
         /// <param name="panel">変更先のパネル</param>
-        private void SetPanel(IPanelIntarface panel)
+        private void SetPanel(IPanelInterface panel)
         {
             SetPanel(panel, null);
         }
@@ -98,12 +98,12 @@ namespace Yukarinette.Panel
         /// 左ペインの表示パネルを変更する
         /// </summary>
         /// <param name="panel">変更先のパネル</param>
-        private void SetPanel(IPanelIntarface panel, Object sender)
+        private void SetPanel(IPanelInterface panel, Object sender)
         {
             YukarinetteLogger.Instance.Debug("start.");
             if (0 < MainGrid.Children.Count)
             {
-                IPanelIntarface closePanel = (IPanelIntarface)this.MainGrid.Children[0];
+                IPanelInterface closePanel = (IPanelInterface)this.MainGrid.Children[0];
 
                 // 左ペインの表示パネルを閉じることを通知する
                 var cancelEvent = new CancelEventArgs(false);

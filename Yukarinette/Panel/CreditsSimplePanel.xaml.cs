@@ -14,7 +14,7 @@ namespace Yukarinette.Panel
   /// <summary>
   ///     CreditsSimplePanel.xaml の相互作用ロジック
   /// </summary>
-  public partial class CreditsSimplePanel : UserControl, IPanelIntarface
+  public partial class CreditsSimplePanel : UserControl, IPanelInterface
   {
     private VWindow.VMainWindow Owner { get; set; }
 

@@ -18,7 +18,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// FilterPanel.xaml の相互作用ロジック
     /// </summary>
-    public partial class FilterPanel : UserControl, IPanelIntarface
+    public partial class FilterPanel : UserControl, IPanelInterface
     {
         private VMainWindow Owner { get; set; }
 
@@ -179,12 +179,12 @@ namespace Yukarinette.Panel
         /// 設定パネルを設定する
         /// </summary>
         /// <param name="panel">設定先画面</param>
-        private void SetPanel(IPanelIntarface panel, object sender = null)
+        private void SetPanel(IPanelInterface panel, object sender = null)
         {
             YukarinetteLogger.Instance.Debug("start.");
             if (0 < MainGrid.Children.Count)
             {
-                IPanelIntarface closePanel = (IPanelIntarface)this.MainGrid.Children[0];
+                IPanelInterface closePanel = (IPanelInterface)this.MainGrid.Children[0];
 
                 // 設定パネルを閉じることを通知する
                 var cancelEvent = new CancelEventArgs(false);

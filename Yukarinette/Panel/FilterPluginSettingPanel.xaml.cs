@@ -11,7 +11,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// FilterPluginSettingPanel.xaml の相互作用ロジック
     /// </summary>
-    public partial class FilterPluginSettingPanel : UserControl, IPanelIntarface
+    public partial class FilterPluginSettingPanel : UserControl, IPanelInterface
     {
         /// <summary>
         /// ユーザー設定データ

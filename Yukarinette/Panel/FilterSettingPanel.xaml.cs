@@ -14,7 +14,7 @@ namespace Yukarinette.Panel
 	/// <summary>
 	/// FilterSettingPanel.xaml の相互作用ロジック
 	/// </summary>
-	public partial class FilterSettingPanel : UserControl, IPanelIntarface
+	public partial class FilterSettingPanel : UserControl, IPanelInterface
 	{
 		private Yukarinette.Data.FilterData _FilterData;
 
@@ -78,7 +78,7 @@ namespace Yukarinette.Panel
 
 		#endregion
 
-		#region IPanelIntarface メンバ
+		#region IPanelInterface メンバ
 
 		public void PanelRefresh()
 		{

@@ -14,7 +14,7 @@ namespace Yukarinette.Panel
 	/// <summary>
 	/// HelpPanel.xaml の相互作用ロジック
 	/// </summary>
-	public partial class HelpPanel : UserControl, IPanelIntarface
+	public partial class HelpPanel : UserControl, IPanelInterface
 	{
 		// parent window
 		VMainWindow Owner { get; set; }

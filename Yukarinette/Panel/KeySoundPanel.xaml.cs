@@ -15,7 +15,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// KeySoundPanel.xaml の相互作用ロジック
     /// </summary>
-    public partial class KeySoundPanel : UserControl, IPanelIntarface
+    public partial class KeySoundPanel : UserControl, IPanelInterface
     {
         private VMainWindow Owner { get; set; }
 

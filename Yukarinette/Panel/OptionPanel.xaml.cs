@@ -10,7 +10,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// OptionPanel.xaml の相互作用ロジック
     /// </summary>
-    public partial class OptionPanel : UserControl, IPanelIntarface
+    public partial class OptionPanel : UserControl, IPanelInterface
     {
         VMainWindow Owner
         {
@@ -18,7 +18,7 @@ namespace Yukarinette.Panel
             set;
         }
 
-        #region IPanelIntarface の実装
+        #region IPanelInterface の実装
         public string Title
         {
             get
@@ -68,7 +68,7 @@ namespace Yukarinette.Panel
         }
         #endregion
 
-        #region IPanelIntarface の実装
+        #region IPanelInterface の実装
         public void Loading(object sender)
         {
             YukarinetteLogger.Instance.Debug("start.");
@@ -81,7 +81,7 @@ namespace Yukarinette.Panel
         }
         #endregion
 
-        #region IPanelIntarface の実装
+        #region IPanelInterface の実装
         public void Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             YukarinetteLogger.Instance.Debug("start.");

@@ -9,7 +9,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// PluginPanel.xaml の相互作用ロジック
     /// </summary>
-    public partial class PluginPanel : UserControl, IPanelIntarface
+    public partial class PluginPanel : UserControl, IPanelInterface
     {
         VMainWindow Owner
         {
@@ -17,7 +17,7 @@ namespace Yukarinette.Panel
             set;
         }
 
-        #region IPanelIntarface の実装
+        #region IPanelInterface の実装
         public string Title
         {
             get
@@ -43,7 +43,7 @@ namespace Yukarinette.Panel
 
         #endregion
 
-        #region IPanelIntarface の実装
+        #region IPanelInterface の実装
         public void Loading(object sender)
         {
             YukarinetteLogger.Instance.Debug("start.");
@@ -52,7 +52,7 @@ namespace Yukarinette.Panel
         }
         #endregion
 
-        #region IPanelIntarface の実装
+        #region IPanelInterface の実装
         public void Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             YukarinetteLogger.Instance.Debug("start.");

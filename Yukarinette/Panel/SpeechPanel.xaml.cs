@@ -11,7 +11,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// SpeechPanel.xaml の相互作用ロジック
     /// </summary>
-    public partial class SpeechPanel : UserControl, IPanelIntarface
+    public partial class SpeechPanel : UserControl, IPanelInterface
     {
         #region フィールド
 
@@ -26,7 +26,7 @@ namespace Yukarinette.Panel
             set;
         }
 
-        #region IPanelIntarface の実装
+        #region IPanelInterface の実装
         public string Title
         {
             get
@@ -76,7 +76,7 @@ namespace Yukarinette.Panel
 
         #endregion
 
-        #region IPanelIntarface の実装
+        #region IPanelInterface の実装
         public void Loading(object sender)
         {
             YukarinetteLogger.Instance.Debug("start.");
@@ -85,7 +85,7 @@ namespace Yukarinette.Panel
         }
         #endregion
 
-        #region IPanelIntarface の実装
+        #region IPanelInterface の実装
         public void Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             YukarinetteLogger.Instance.Debug("start.");
@@ -95,13 +95,13 @@ namespace Yukarinette.Panel
         #endregion
 
         #region Other Method
-        private void SetPanel(IPanelIntarface panel)
+        private void SetPanel(IPanelInterface panel)
         {
             YukarinetteLogger.Instance.Debug("start.");
 
             if (0 < this.MainGrid.Children.Count)
             {
-                var c = (IPanelIntarface)this.MainGrid.Children[0];
+                var c = (IPanelInterface)this.MainGrid.Children[0];
                 var args = new System.ComponentModel.CancelEventArgs();
                 c.Closing(this, args);
                 if (args.Cancel)

@@ -9,7 +9,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// SpeechSettingPanel.xaml の相互作用ロジック（音声認識の開始前）
     /// </summary>
-    public partial class SpeechSettingPanel : UserControl, IPanelIntarface
+    public partial class SpeechSettingPanel : UserControl, IPanelInterface
     {
         VMainWindow Owner { get; set; }
 

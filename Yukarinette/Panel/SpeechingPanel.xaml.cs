@@ -12,7 +12,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// SpeechingPanel.xaml の相互作用ロジック（音声認識中）
     /// </summary>
-    public partial class SpeechingPanel : UserControl, IPanelIntarface
+    public partial class SpeechingPanel : UserControl, IPanelInterface
     {
         VMainWindow Owner { get; set; }
 

@@ -123,7 +123,7 @@ namespace Yukarinette.VWindow
 					}));
 		}
 		
-		public void EndCredtis(PluginData plugin)
+		public void EndCredits(PluginData plugin)
 		{
 			this.Dispatcher.Invoke(new Action(() => {
 						CharacterCreditsData credits = GetCreditsData(plugin.DetailCreditsCharacter);

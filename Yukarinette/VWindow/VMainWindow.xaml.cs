@@ -100,13 +100,13 @@ namespace Yukarinette.VWindow
         /// パネルを切り替える
         /// </summary>
         /// <param name="panel"></param>
-        void SetPanel(IPanelIntarface panel, object sender = null)
+        void SetPanel(IPanelInterface panel, object sender = null)
         {
             YukarinetteLogger.Instance.Debug("start.");
 
             if (0 < MainPanel.Children.Count)
             {
-                var element = (IPanelIntarface)MainPanel.Children[0];
+                var element = (IPanelInterface)MainPanel.Children[0];
 
                 System.ComponentModel.CancelEventArgs cancel = new System.ComponentModel.CancelEventArgs(false);
                 element.Closing(this, cancel);

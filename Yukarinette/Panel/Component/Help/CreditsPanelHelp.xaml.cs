@@ -9,7 +9,7 @@ namespace Yukarinette.Panel.Component.Help
     /// <summary>
     /// CreditsPanelHelp.xaml の相互作用ロジック
     /// </summary>
-    public partial class CreditsPanelHelp : UserControl, IPanelIntarface
+    public partial class CreditsPanelHelp : UserControl, IPanelInterface
     {
         public CreditsPanelHelp()
         {

@@ -9,7 +9,7 @@ namespace Yukarinette.Panel.Component.Help
     /// <summary>
     /// FilterPanelHelp.xaml の相互作用ロジック
     /// </summary>
-    public partial class FilterPanelHelp : UserControl, IPanelIntarface
+    public partial class FilterPanelHelp : UserControl, IPanelInterface
     {
         public FilterPanelHelp()
         {

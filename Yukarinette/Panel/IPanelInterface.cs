@@ -5,7 +5,7 @@ namespace Yukarinette.Panel
     /// <summary>
     /// パネルのインターフェース
     /// </summary>
-    public interface IPanelIntarface
+    public interface IPanelInterface
     {
         /// <summary>
         /// ロード中
