@@ -66,7 +66,7 @@ namespace Yukarinette
 
 				// 語録メッセージを表示するタイマーを起動する
 				mTimer = new DispatcherTimer(DispatcherPriority.Normal);
-				mTimer.Interval = new TimeSpan(0, 0, (int)ConfigManager.Instance.Data.GostTalkTime);
+				mTimer.Interval = new TimeSpan(0, 0, ConfigManager.Instance.Data.GostTalkTime);
 				mTimer.Tick += Timer_Tick;
 				mTimer.Start();
 

@@ -65,8 +65,8 @@ namespace Yukarinette
 						textlength = words[7].Length;
 					}
 
-					YukarinetteWordDetailData data2 = new YukarinetteWordDetailData(surface, textlength, type, utf8);
-					list.Add(data2);
+					YukarinetteWordDetailData data = new YukarinetteWordDetailData(surface, textlength, type, utf8);
+					list.Add(data);
 				}
 			}
 			return list.ToArray();

@@ -32,9 +32,9 @@ namespace Yukarinette
         /// </summary>
         public void Start()
         {
-            var iw = new WindowInteropHelper(_Window).Handle;
-            int ExtendedStyle = Win32Api.GetWindowLong(iw, Win32Api.GWL_EXSTYLE);
-            Win32Api.SetWindowLong(iw, Win32Api.GWL_EXSTYLE, ExtendedStyle | Win32Api.WS_EX_TRANSPARENT);
+            var handle = new WindowInteropHelper(_Window).Handle;
+            int ExtendedStyle = Win32Api.GetWindowLong(handle, Win32Api.GWL_EXSTYLE);
+            Win32Api.SetWindowLong(handle, Win32Api.GWL_EXSTYLE, ExtendedStyle | Win32Api.WS_EX_TRANSPARENT);
             CompositionTarget.Rendering += CompositionTarget_Rendering;
             return;
         }

@@ -118,10 +118,10 @@ namespace Yukarinette.Data {
             }
             double value = 0;
             if (this.Accelerator) {
-                value = (Int64)this.Jikan / (animecount - 1);
+                value = this.Jikan / (animecount - 1);
             } else {
                 var sum = animecount * 2 - 3;
-                value = (Int64)(this.Jikan * (100 - this.Chukan)) / (sum * 100);
+                value = this.Jikan * (100 - this.Chukan) / (sum * 100);
             }
             if (this.JikanUragi) {
                 value *= this.UragiValue();

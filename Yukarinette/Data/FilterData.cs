@@ -149,9 +149,9 @@ namespace Yukarinette.Data {
         /// </summary>
         /// <returns></returns>
         public FilterUserData CreateFilterUserData() {
-            var ub = new FilterUserData();
-            FilterValueData.Add(ub);
-            return ub;
+            var userData = new FilterUserData();
+            FilterValueData.Add(userData);
+            return userData;
         }
         /// <summary>
         /// ユーザー用フィルター削除
@@ -287,23 +287,23 @@ namespace Yukarinette.Data {
                 }
             } else if(Type == FilterType.PLUGIN) {
                 try {
-                    var ret2 = FilterPlugin.Filtering(ret.FilterText, NMeCabManager.Instance.Analysis(ret.FilterText));
-                    if(ret2.Type == YukarinetteFilterPluginResult.FilterResultType.NOTHING) {
+                    var pluginRet = FilterPlugin.Filtering(ret.FilterText, NMeCabManager.Instance.Analysis(ret.FilterText));
+                    if(pluginRet.Type == YukarinetteFilterPluginResult.FilterResultType.NOTHING) {
                         ret.Type = FilterResult.FilterResultType.NOTHING;
                         ret.FilterText = "";
                         ret.Info = FilterPluginUserData;
                         return ret;
-                    } else if(ret2.Type == YukarinetteFilterPluginResult.FilterResultType.MOVIE) {
+                    } else if(pluginRet.Type == YukarinetteFilterPluginResult.FilterResultType.MOVIE) {
                         ret.Type = FilterResult.FilterResultType.MOVIE;
                         ret.FilterText = "";
                         ret.Info = FilterPluginUserData;
                         return ret;
-                    } else if(ret2.Type == YukarinetteFilterPluginResult.FilterResultType.NORMAL) {
-                        if(ret2.Text == null || ret2.Text.Trim().Length == 0) {
+                    } else if(pluginRet.Type == YukarinetteFilterPluginResult.FilterResultType.NORMAL) {
+                        if(pluginRet.Text == null || pluginRet.Text.Trim().Length == 0) {
                             ret.FilterText = "";
                             return ret;
                         }else {
-                            ret.FilterText = ret2.Text;
+                            ret.FilterText = pluginRet.Text;
                         }
                     }
                 } catch(YukarinetteException e) {

@@ -315,17 +315,17 @@ namespace Yukarinette.Data
                     return;
                 }
 
-                var plugin1 = plugins[Common.GetRandom(plugins.Count)];
-                switch (plugin1.CreditsMode)
+                var randomPlugin = plugins[Common.GetRandom(plugins.Count)];
+                switch (randomPlugin.CreditsMode)
                 {
                     case IYukarinetteInterface.PluginCreditsMode.BEFORE:
-                        plugin1.BeforeSpeech(filterRet);
+                        randomPlugin.BeforeSpeech(filterRet);
                         break;
                     case IYukarinetteInterface.PluginCreditsMode.TRUE:
-                        plugin1.Speech(filterRet);
+                        randomPlugin.Speech(filterRet);
                         break;
                     case IYukarinetteInterface.PluginCreditsMode.AFTER:
-                        plugin1.AfterSpeech(filterRet);
+                        randomPlugin.AfterSpeech(filterRet);
                         break;
                 }
 

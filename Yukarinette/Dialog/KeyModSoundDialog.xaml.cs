@@ -29,7 +29,7 @@ namespace Yukarinette.Dialog
 
             // 現在のキーは選択不可にするので背景色を変更
             ToggleButton tbSelf = this.FindName(target.FindName) as ToggleButton;
-            tbSelf.Background = (Brush)Common.SystemColor;
+            tbSelf.Background = Common.SystemColor;
             tbSelf.IsHitTestVisible = false;
 
             foreach (ButtonBaseData b in KeyboardController.Instance.Buttons)
@@ -95,7 +95,7 @@ namespace Yukarinette.Dialog
 
             foreach (ButtonBaseData b in this._Data.ModButtons)
             {
-                if((object)b == (object)key)
+                if(b == key)
                     tb.IsChecked = true;
             }
         }

@@ -87,16 +87,16 @@ namespace Yukarinette.Panel
                 initPath = Path.GetDirectoryName(MoviePathTextBox.Text);
             }
 
-            var openFileDialog1 = new Microsoft.Win32.OpenFileDialog
+            var dialog = new Microsoft.Win32.OpenFileDialog
             {
                 InitialDirectory = initPath,
                 Filter = @"動画ファイル (*.*)|*.*",      //@はエスケープシーケンスを無効にする
                 Title = @"動画ファイルを指定してください。"
             };
 
-            if (openFileDialog1.ShowDialog(Application.Current.MainWindow) == true)
+            if (dialog.ShowDialog(Application.Current.MainWindow) == true)
             {
-                this.MoviePathTextBox.Text = openFileDialog1.FileName;
+                this.MoviePathTextBox.Text = dialog.FileName;
             }
 
             YukarinetteLogger.Instance.Debug("end.");

@@ -72,7 +72,7 @@ namespace Yukarinette.VWindow
 
             this.AppStatusBarText.Text = System.Environment.Is64BitProcess ? "64bit" : "32bit";
 
-            this.TitleGrid.Background = (System.Windows.Media.Brush)Common.SystemColor;
+            this.TitleGrid.Background = Common.SystemColor;
 
             if (Common.IsGynoid())
             {

@@ -82,41 +82,41 @@ namespace Yukarinette.Panel.Component
             this.CeVIOComponentGrid.Children.Clear();
             this.CeVIOComponentGrid.ColumnDefinitions.Clear();
 
-            var t = new Talker(this._Data.Cast);
-            var cl = t.Components;
-            for(int i = 0; i < cl.Count; ++i)
+            var talker = new Talker(this._Data.Cast);
+            var components = talker.Components;
+            for(int i = 0; i < components.Count; ++i)
             {
-                var c = cl[i];
+                var component = components[i];
 
-                var cd = new ColumnDefinition();
-                cd.Width = new GridLength(35);
-                this.CeVIOComponentGrid.ColumnDefinitions.Add(cd);
+                var column = new ColumnDefinition();
+                column.Width = new GridLength(35);
+                this.CeVIOComponentGrid.ColumnDefinitions.Add(column);
 
-                var t1 = new TextBlock();
-                t1.Text = c.Name;
-                t1.HorizontalAlignment = HorizontalAlignment.Center;
-                Grid.SetColumn(t1, i);
-                Grid.SetRow(t1, 0);
-                this.CeVIOComponentGrid.Children.Add(t1);
+                var nameTextBlock = new TextBlock();
+                nameTextBlock.Text = component.Name;
+                nameTextBlock.HorizontalAlignment = HorizontalAlignment.Center;
+                Grid.SetColumn(nameTextBlock, i);
+                Grid.SetRow(nameTextBlock, 0);
+                this.CeVIOComponentGrid.Children.Add(nameTextBlock);
 
-                var s1 = new Slider();
-                s1.Orientation = Orientation.Vertical;
-                s1.HorizontalAlignment = HorizontalAlignment.Center;
-                s1.Minimum = 0;
-                s1.Maximum = 100;
-                s1.SmallChange = 1d;
-                s1.LargeChange = 10d;
-                s1.TickFrequency = 10d;
-                s1.TickPlacement = System.Windows.Controls.Primitives.TickPlacement.Both;
-                var v = this._Data.GetCeVIOComponentData(c.Id, false);
-                var v1 = new Binding("Value");
-                v1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                s1.SetBinding(Slider.ValueProperty, v1);
-                s1.DataContext = v;
+                var slider = new Slider();
+                slider.Orientation = Orientation.Vertical;
+                slider.HorizontalAlignment = HorizontalAlignment.Center;
+                slider.Minimum = 0;
+                slider.Maximum = 100;
+                slider.SmallChange = 1d;
+                slider.LargeChange = 10d;
+                slider.TickFrequency = 10d;
+                slider.TickPlacement = System.Windows.Controls.Primitives.TickPlacement.Both;
+                var componentData = this._Data.GetCeVIOComponentData(component.Id, false);
+                var binding = new Binding("Value");
+                binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                slider.SetBinding(Slider.ValueProperty, binding);
+                slider.DataContext = componentData;
 
-                Grid.SetColumn(s1, i);
-                Grid.SetRow(s1, 1);
-                this.CeVIOComponentGrid.Children.Add(s1);
+                Grid.SetColumn(slider, i);
+                Grid.SetRow(slider, 1);
+                this.CeVIOComponentGrid.Children.Add(slider);
             }
         }
         #endregion

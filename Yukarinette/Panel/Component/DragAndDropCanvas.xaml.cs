@@ -35,7 +35,7 @@ namespace Yukarinette.Panel.Component
                 startY -= 1;
             }
 
-            for (int y = (int)startY; y < ActualHeight - 2; y += 4)
+            for (int y = startY; y < ActualHeight - 2; y += 4)
             {
                 Line line = new Line()
                 {

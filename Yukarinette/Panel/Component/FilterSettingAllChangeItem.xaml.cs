@@ -151,14 +151,14 @@ namespace Yukarinette.Panel.Component
             button.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsRegex") { Source = word });
             dragDropPanel.Children.Add(button);
 
-            TextBox textBox1 = new TextBox();
-            textBox1.SetBinding(TextBox.TextProperty, new Binding("Text") { Source = word, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
-            Common.SetGridPos(textBox1, 1, rowIndex);
-            MainGrid.Children.Add(textBox1);
+            TextBox wordTextBox = new TextBox();
+            wordTextBox.SetBinding(TextBox.TextProperty, new Binding("Text") { Source = word, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            Common.SetGridPos(wordTextBox, 1, rowIndex);
+            MainGrid.Children.Add(wordTextBox);
 
-            Button button1 = new Button();
-            Common.SetGridPos(button1, 2, rowIndex);
-            MainGrid.Children.Add(button1);
+            Button delButton = new Button();
+            Common.SetGridPos(delButton, 2, rowIndex);
+            MainGrid.Children.Add(delButton);
 
             StackPanel dragDropDropPanel = new StackPanel()
             {
@@ -185,9 +185,9 @@ namespace Yukarinette.Panel.Component
             {
                 DragDropPanel = dragDropPanel,
                 DragDropDropPanel = dragDropDropPanel,
-                WordTextBox = textBox1,
+                WordTextBox = wordTextBox,
                 WordImage = image,
-                WordDelButton = button1,
+                WordDelButton = delButton,
                 WordChangeTextBox = allchangeTextBox,
                 Row = row,
                 Word = word,

@@ -33,24 +33,24 @@ namespace Yukarinette.Panel.Component
             //ボイメロ
             if (plugin.IsVoiceroid2)
             {
-                Voiceroid2Data v2_plugin = plugin.Voiceroid2Data;
-                Voiceroid2VoicePreset preset = new Voiceroid2VoicePreset(v2_plugin);
-                PresetLinkPanel.SetData(v2_plugin, preset, false);
+                Voiceroid2Data voiceroid2Data = plugin.Voiceroid2Data;
+                Voiceroid2VoicePreset preset = new Voiceroid2VoicePreset(voiceroid2Data);
+                PresetLinkPanel.SetData(voiceroid2Data, preset, false);
 
                 PresetLinkPanel.Visibility = Visibility.Visible;
 
-                v2_plugin.PropertyChanged += Voiceroid2Data_PropertyChanged;
+                voiceroid2Data.PropertyChanged += Voiceroid2Data_PropertyChanged;
             }
             else if (plugin.IsGynoidTalk)
             {
                 //gynoidTalkの声質プリセット
-                Voiceroid2Data plugin_data = plugin.Voiceroid2Data;
-                GynoidTalkVoicePreset preset = new GynoidTalkVoicePreset(plugin_data);
-                PresetLinkPanel.SetData(plugin_data, preset, false);
+                Voiceroid2Data voiceroid2Data = plugin.Voiceroid2Data;
+                GynoidTalkVoicePreset preset = new GynoidTalkVoicePreset(voiceroid2Data);
+                PresetLinkPanel.SetData(voiceroid2Data, preset, false);
 
                 PresetLinkPanel.Visibility = Visibility.Visible;
 
-                plugin_data.PropertyChanged += Voiceroid2Data_PropertyChanged;
+                voiceroid2Data.PropertyChanged += Voiceroid2Data_PropertyChanged;
             } else if (plugin.IsCeVIO)
             {
                 CeVIOSettingPanel.Visibility = Visibility.Visible;
@@ -155,15 +155,15 @@ namespace Yukarinette.Panel.Component
             {
                 if (this._Plugin.IsVoiceroid2)
                 {
-                    Voiceroid2Data plugin_data = this._Plugin.Voiceroid2Data;
-                    Voiceroid2VoicePreset preset = new Voiceroid2VoicePreset(plugin_data);
-                    PresetLinkPanel.SetData(plugin_data, preset, false);
+                    Voiceroid2Data voiceroid2Data = this._Plugin.Voiceroid2Data;
+                    Voiceroid2VoicePreset preset = new Voiceroid2VoicePreset(voiceroid2Data);
+                    PresetLinkPanel.SetData(voiceroid2Data, preset, false);
                 }
                 else if (this._Plugin.IsGynoidTalk)
                 {
-                    Voiceroid2Data plugin_data = this._Plugin.Voiceroid2Data;
-                    GynoidTalkVoicePreset preset = new GynoidTalkVoicePreset(plugin_data);
-                    PresetLinkPanel.SetData(plugin_data, preset, false);
+                    Voiceroid2Data voiceroid2Data = this._Plugin.Voiceroid2Data;
+                    GynoidTalkVoicePreset preset = new GynoidTalkVoicePreset(voiceroid2Data);
+                    PresetLinkPanel.SetData(voiceroid2Data, preset, false);
                 }
 
                 PresetLinkPanel.ReCreate();

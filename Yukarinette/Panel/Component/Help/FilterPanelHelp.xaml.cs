@@ -33,23 +33,23 @@ namespace Yukarinette.Panel.Component.Help
                     MainImage.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/pyukari_mikoto.png", UriKind.RelativeOrAbsolute));
                 }
 
-                TextBlock5.Text = "梅花ねっとのプラグイン機能を用いたフィルターとなります。";
-                TextBlock6.Text = "上級者向けのフィルターとなります。詳しくは梅花ねっと配布元でダウンロードできる";
+                PluginFilterTextBlock.Text = "梅花ねっとのプラグイン機能を用いたフィルターとなります。";
+                AdvancedFilterTextBlock.Text = "上級者向けのフィルターとなります。詳しくは梅花ねっと配布元でダウンロードできる";
             }
             else if (Common.IsTsuina())
             {
                 MainImage.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/pyukari_tui.png", UriKind.RelativeOrAbsolute));
 
-                TextBlock5.Text = "ついなちゃんねっとのプラグイン機能を用いたフィルターとなります。";
-                TextBlock6.Text = "上級者向けのフィルターとなります。詳しくはついなちゃんねっと配布元でダウンロードできる";
+                PluginFilterTextBlock.Text = "ついなちゃんねっとのプラグイン機能を用いたフィルターとなります。";
+                AdvancedFilterTextBlock.Text = "上級者向けのフィルターとなります。詳しくはついなちゃんねっと配布元でダウンロードできる";
 
             }
             else if (Common.IsZunda())
             {
                 MainImage.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/pyukari_zun.png", UriKind.RelativeOrAbsolute));
 
-                TextBlock5.Text = "ずんだねっとのプラグイン機能を用いたフィルターとなります。";
-                TextBlock6.Text = "上級者向けのフィルターとなります。詳しくはずんだねっと配布元でダウンロードできる";
+                PluginFilterTextBlock.Text = "ずんだねっとのプラグイン機能を用いたフィルターとなります。";
+                AdvancedFilterTextBlock.Text = "上級者向けのフィルターとなります。詳しくはずんだねっと配布元でダウンロードできる";
 
             }
         }
