@@ -35,7 +35,7 @@ namespace Yukarinette.Panel
         }
 
 
-        #region IPanelIntarfaceの実装
+        #region IPanelInterfaceの実装
 
         public string Title { get { return "個別詳細字幕設定"; } }
         public void Loading(object sender)
