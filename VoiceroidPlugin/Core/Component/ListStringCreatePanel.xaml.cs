@@ -72,7 +72,7 @@ namespace VoiceroidPlugin.Core.Component
 
             var vStackPanel = new StackPanel();
 
-            var vTexBox = new TextBox()
+            var vTextBox = new TextBox()
             {
                 IsReadOnly = isReadOnly,
             };
@@ -81,9 +81,9 @@ namespace VoiceroidPlugin.Core.Component
                 Source = mData,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
             };
-            vTexBox.SetBinding(TextBox.TextProperty, binding);
+            vTextBox.SetBinding(TextBox.TextProperty, binding);
 
-            vStackPanel.Children.Add(vTexBox);
+            vStackPanel.Children.Add(vTextBox);
 
             var vButton = new Button()
             {
@@ -99,7 +99,7 @@ namespace VoiceroidPlugin.Core.Component
             var wrapPanelData = new WrapPanelData()
             {
                 MainBorder = vBorder,
-                WordTextBox = vTexBox,
+                WordTextBox = vTextBox,
                 WordDelButton = vButton,
                 WordTextBinding = binding,
                 Index = index,
@@ -107,7 +107,7 @@ namespace VoiceroidPlugin.Core.Component
 
             mWrapDataList.Add(wrapPanelData);
 
-            return vTexBox;
+            return vTextBox;
         }
 
         /// <summary>
